@@ -45,7 +45,10 @@ namespace JalraLia.WP.AdSDK
     {
         ERROR_IN_PARSING,
         NO_FILL,
-        SUCCESS
+        SUCCESS,
+        // Names the views read for a response that failed to parse.
+        BAD = ERROR_IN_PARSING,
+        NONE = ERROR_IN_PARSING
     }
 
     public enum GenderType
@@ -108,6 +111,11 @@ namespace JalraLia.WP.AdSDK
         EXPANDABLE_AD,
         INTERSTITIAL_AD,
         IMBROWSERACTIVITY,
-        EXPAND_WITH_URL
+        EXPAND_WITH_URL,
+        // Names the container reads for the inline (banner) ad, which keeps the default value.
+        RICH_MEDIA = EXPANDABLE_AD,
+        NON_INTERSTITIAL_AD = EXPANDABLE_AD,
+        NONE = EXPANDABLE_AD,
+        EXPAND = EXPANDABLE_AD
     }
 }

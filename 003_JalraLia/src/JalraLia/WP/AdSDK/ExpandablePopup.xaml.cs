@@ -555,7 +555,7 @@ namespace JalraLia.WP.AdSDK
             OverlayPopup.IsOpen = false;
             // The content is removed from the grid only for MRAID ads; other ad types stay
             // attached after the popup closes.
-            if (ImAdContainer != null && ImAdContainer.RichMediaAdType == RichMediaAdType.MRAID)
+            if (ImAdContainer != null && ImAdContainer.RichMediaAdType == RMAdType.EXPANDABLE_AD)
             {
                 if (GridContainer.Children.Contains(imAdContainer))
                 {

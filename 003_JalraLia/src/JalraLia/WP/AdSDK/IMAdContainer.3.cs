@@ -20,12 +20,6 @@ namespace JalraLia.WP.AdSDK
             this.LaunchEmbeddedBrowser(url,false,false);
         }
 
-        private async void OnOpenExternalCommand(String url)
-        {
-            RaiseLeaveApplicationEvent(JalraLiaAdEventTypes.onopenexternalcommand.ToString());
-            await this.LaunchExternalBrowser(url);
-        }
-
         private void OnUseCustomClose(bool useCustomClose)
         {
             this.ExpandProperties.useCustomClose = useCustomClose;

@@ -18,7 +18,7 @@ namespace JalraLia.WP.AdSDK
 {
     internal partial class IMAdContainer : Grid
     {
-        private object parentContainer;
+        private dynamic parentContainer;
         private WebBrowser webBrowser;
         internal PhoneApplicationPage page;
         private MraidCommandHandler mraidCommandHandler;
