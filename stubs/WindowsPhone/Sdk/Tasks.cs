@@ -1,0 +1,50 @@
+// Stands in for the phone platform: the launchers the ad SDK opens. Show() hands the task to the phone,
+// which here is a line in Phone.Handed.
+using System;
+using WindowsPhone.StandIn;
+
+namespace Microsoft.Phone.Tasks
+{
+    public class PhoneCallTask
+    {
+        public string PhoneNumber { get; set; }
+        public void Show() { Phone.Handed.Add("PhoneCallTask: " + PhoneNumber); }
+    }
+
+    public class SmsComposeTask
+    {
+        public string To { get; set; }
+        public string Body { get; set; }
+        public void Show() { Phone.Handed.Add("SmsComposeTask: " + To + ": " + Body); }
+    }
+
+    public class EmailComposeTask
+    {
+        public string To { get; set; }
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public void Show() { Phone.Handed.Add("EmailComposeTask: " + To + ": " + Subject + ": " + Body); }
+    }
+
+    public class WebBrowserTask
+    {
+        public string URL { get; set; }
+        public void Show() { Phone.Handed.Add("WebBrowserTask: " + URL); }
+    }
+
+    public class MarketplaceDetailTask
+    {
+        public string ContentIdentifier { get; set; }
+        public void Show() { Phone.Handed.Add("MarketplaceDetailTask: " + ContentIdentifier); }
+    }
+
+    [Flags]
+    public enum MediaPlaybackControls { None = 0, Pause = 1, Stop = 2, Skip = 4, FastForward = 8, Rewind = 16, All = 31 }
+
+    public class MediaPlayerLauncher
+    {
+        public MediaPlaybackControls Controls { get; set; }
+        public Uri Media { get; set; }
+        public void Show() { Phone.Handed.Add("MediaPlayerLauncher: " + Media); }
+    }
+}
