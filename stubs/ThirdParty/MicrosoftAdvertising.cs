@@ -1,0 +1,68 @@
+// Stand-in for the Microsoft Advertising SDK's ad control. No ad service is reachable here: each ad request is
+// answered on the dispatcher with ErrorOccurred, unless a test sets DeliverAds, when AdRefreshed reports an ad.
+using System;
+using System.Windows.Controls;
+
+namespace Microsoft.Advertising
+{
+    public class AdErrorEventArgs : EventArgs
+    {
+        public AdErrorEventArgs(Exception error) { Error = error; }
+        public Exception Error { get; private set; }
+    }
+}
+
+namespace Microsoft.Advertising.Mobile.UI
+{
+    public class AdControl : Control
+    {
+        public static bool DeliverAds;
+        private bool m_suspended;
+
+        public AdControl(string applicationId, string adUnitId, bool isAutoRefreshEnabled)
+        {
+            IsAutoRefreshEnabled = isAutoRefreshEnabled;
+        }
+
+        public string CountryOrRegion { get; set; }
+        public bool IsAutoRefreshEnabled { get; set; }
+
+        public event EventHandler<Microsoft.Advertising.AdErrorEventArgs> ErrorOccurred;
+        public event EventHandler AdRefreshed;
+
+        public void Resume()
+        {
+            m_suspended = false;
+            WindowsPhone.StandIn.Phone.Hand("AdControl.Resume");
+            Request();
+        }
+
+        public void Suspend()
+        {
+            m_suspended = true;
+            WindowsPhone.StandIn.Phone.Hand("AdControl.Suspend");
+        }
+
+        public void Refresh()
+        {
+            WindowsPhone.StandIn.Phone.Hand("AdControl.Refresh");
+            Request();
+        }
+
+        private void Request()
+        {
+            Dispatcher.BeginInvoke(() =>
+            {
+                if (m_suspended) return;
+                if (DeliverAds)
+                {
+                    if (AdRefreshed != null) AdRefreshed(this, EventArgs.Empty);
+                }
+                else if (ErrorOccurred != null)
+                {
+                    ErrorOccurred(this, new Microsoft.Advertising.AdErrorEventArgs(new Exception("No ad available.")));
+                }
+            });
+        }
+    }
+}

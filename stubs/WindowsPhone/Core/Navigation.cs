@@ -1,0 +1,189 @@
+// Stand-in for the phone's page navigation (Microsoft.Phone.Controls, System.Windows.Navigation): the frame finds a
+// page class through its XAML's x:Class, creates it, raises Navigating/Navigated and shows it; Back asks the page first,
+// then goes back or ends the app.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using WindowsPhone.StandIn;
+
+namespace Microsoft.Phone.Controls
+{
+    public partial class PhoneApplicationFrame : ContentControl
+    {
+        internal readonly Stack<PhoneApplicationPage> BackStack = new Stack<PhoneApplicationPage>();
+
+        public PhoneApplicationFrame()
+        {
+            NavigationService = new NavigationService(this);
+        }
+
+        internal NavigationService NavigationService { get; private set; }
+
+        public event NavigatingCancelEventHandler Navigating;
+        public event NavigatedEventHandler Navigated;
+
+        public bool CanGoBack { get { return BackStack.Count > 0; } }
+
+        public bool Navigate(Uri source)
+        {
+            string path = source.OriginalString.Split('?')[0].TrimStart('/');
+            var assembly = Application.Current.GetType().Assembly;
+            var info = Application.GetResourceStream(new Uri("/" + assembly.GetName().Name + ";component/" + path, UriKind.Relative));
+            if (info == null) throw new InvalidOperationException("No page at " + source);
+            string className;
+            using (info.Stream) className = XamlLoader.ClassOf(info.Stream);
+            if (!Leave(source, NavigationMode.New)) return false;
+            var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(className, true));
+            var old = Content as PhoneApplicationPage;
+            if (old != null) BackStack.Push(old);
+            Show(page, source, NavigationMode.New);
+            return true;
+        }
+
+        public void GoBack()
+        {
+            if (!CanGoBack || !Leave(null, NavigationMode.Back)) return;
+            var page = BackStack.Pop();
+            Show(page, page.Source, NavigationMode.Back);
+        }
+
+        /// <summary>The user presses the hardware Back key.</summary>
+        internal void PressBack()
+        {
+            var page = Content as PhoneApplicationPage;
+            var args = new CancelEventArgs();
+            if (page != null) page.RaiseBackKeyPress(args);
+            if (args.Cancel) return;
+            if (CanGoBack) GoBack();
+            else Application.Current.Terminate();
+        }
+
+        private bool Leave(Uri target, NavigationMode mode)
+        {
+            var args = new NavigatingCancelEventArgs(target, mode);
+            if (Navigating != null) Navigating(this, args);
+            if (!args.Cancel) NavigationService.RaiseNavigating(args);
+            if (args.Cancel) return false;
+            var old = Content as PhoneApplicationPage;
+            if (old != null) old.RaiseNavigatedFrom(new NavigationEventArgs(target, mode));
+            return true;
+        }
+
+        private void Show(PhoneApplicationPage page, Uri source, NavigationMode mode)
+        {
+            page.Source = source;
+            page.NavigationService = NavigationService;
+            Content = page;
+            var args = new NavigationEventArgs(source, mode) { Content = page };
+            page.RaiseNavigatedTo(args);
+            if (Navigated != null) Navigated(this, args);
+        }
+    }
+
+    public partial class PhoneApplicationPage : UserControl
+    {
+        internal Uri Source;
+        private PageOrientation m_orientation = PageOrientation.PortraitUp;
+
+        public NavigationService NavigationService { get; internal set; }
+        public SupportedPageOrientation SupportedOrientations { get; set; }
+        public PageOrientation Orientation { get { return m_orientation; } set { m_orientation = value; } }
+
+        public event EventHandler<CancelEventArgs> BackKeyPress;
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+
+        protected virtual void OnBackKeyPress(CancelEventArgs e)
+        {
+            if (BackKeyPress != null) BackKeyPress(this, e);
+        }
+
+        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
+
+        internal void RaiseBackKeyPress(CancelEventArgs e) { OnBackKeyPress(e); }
+        internal void RaiseNavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
+        internal void RaiseNavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
+
+        /// <summary>The phone turns: the page takes the new orientation and raises OrientationChanged.</summary>
+        internal void Rotate(PageOrientation orientation)
+        {
+            m_orientation = orientation;
+            if (OrientationChanged != null) OrientationChanged(this, new OrientationChangedEventArgs(orientation));
+        }
+    }
+
+    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+
+    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+
+    public partial class OrientationChangedEventArgs : EventArgs
+    {
+        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
+        public PageOrientation Orientation { get; private set; }
+    }
+}
+
+namespace System.Windows.Navigation
+{
+    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+
+    public partial class NavigationService
+    {
+        private readonly Microsoft.Phone.Controls.PhoneApplicationFrame m_frame;
+
+        internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { m_frame = frame; }
+
+        public event NavigatingCancelEventHandler Navigating;
+
+        public bool CanGoBack { get { return m_frame.CanGoBack; } }
+        public bool Navigate(Uri source) { return m_frame.Navigate(source); }
+        public void GoBack() { m_frame.GoBack(); }
+
+        internal void RaiseNavigating(NavigatingCancelEventArgs e)
+        {
+            if (Navigating != null) Navigating(this, e);
+        }
+    }
+
+    public partial class NavigationEventArgs : EventArgs
+    {
+        public NavigationEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
+        public Uri Uri { get; private set; }
+        public NavigationMode NavigationMode { get; private set; }
+        public object Content { get; set; }
+    }
+
+    public partial class NavigatingCancelEventArgs : CancelEventArgs
+    {
+        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
+        public Uri Uri { get; private set; }
+        public NavigationMode NavigationMode { get; private set; }
+    }
+
+    public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
+    public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
+}
+
+namespace WindowsPhone.StandIn
+{
+    public static partial class Phone
+    {
+        private static Microsoft.Phone.Controls.PhoneApplicationFrame Frame
+        {
+            get { return Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame; }
+        }
+
+        /// <summary>The user presses the hardware Back key.</summary>
+        public static void Back() { Frame.PressBack(); }
+
+        /// <summary>The user turns the phone.</summary>
+        public static void Rotate(Microsoft.Phone.Controls.PageOrientation orientation)
+        {
+            ((Microsoft.Phone.Controls.PhoneApplicationPage)Frame.Content).Rotate(orientation);
+        }
+    }
+}
