@@ -1,5 +1,6 @@
 // Stands in for the phone platform: WriteableBitmap and PictureDecoder.DecodeJpeg, which reads the
 // picture's size from the JPEG frame header (no pixels are decoded).
+using System;
 using System.IO;
 using System.Windows.Media.Imaging;
 

@@ -61,6 +61,8 @@ namespace System.Device.Location
     {
         internal static readonly List<GeoCoordinateWatcher> Started = new List<GeoCoordinateWatcher>();
 
+        static GeoCoordinateWatcher() { WindowsPhone.StandIn.Phone.Resets.Add(() => WindowsPhone.StandIn.Phone.Location = null); }
+
         public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
 
         public GeoPositionPermission Permission { get { return GeoPositionPermission.Granted; } }
@@ -88,7 +90,7 @@ namespace System.Device.Location
                 if (StatusChanged != null)
                     StatusChanged(this, new GeoPositionStatusChangedEventArgs(location == null ? GeoPositionStatus.NoData : GeoPositionStatus.Ready));
                 if (location != null && PositionChanged != null)
-                    PositionChanged(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(WindowsPhone.StandIn.Phone.Now, location)));
+                    PositionChanged(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, location)));
             });
         }
     }

@@ -5,6 +5,8 @@ namespace Microsoft.Phone.Shell
 {
     public static class SystemTray
     {
+        static SystemTray() { WindowsPhone.StandIn.Phone.Resets.Add(() => IsVisible = true); }
+
         /// <summary>Whether the tray (32 px at the top in portrait) is shown.</summary>
         public static bool IsVisible { get; set; } = true;
     }

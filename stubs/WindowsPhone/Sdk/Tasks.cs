@@ -1,21 +1,20 @@
 // Stands in for the phone platform: the launchers the ad SDK opens. Show() hands the task to the phone,
 // which here is a line in Phone.Handed.
 using System;
-using WindowsPhone.StandIn;
 
 namespace Microsoft.Phone.Tasks
 {
     public class PhoneCallTask
     {
         public string PhoneNumber { get; set; }
-        public void Show() { Phone.Handed.Add("PhoneCallTask: " + PhoneNumber); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("PhoneCallTask: " + PhoneNumber); }
     }
 
     public class SmsComposeTask
     {
         public string To { get; set; }
         public string Body { get; set; }
-        public void Show() { Phone.Handed.Add("SmsComposeTask: " + To + ": " + Body); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("SmsComposeTask: " + To + ": " + Body); }
     }
 
     public class EmailComposeTask
@@ -23,19 +22,19 @@ namespace Microsoft.Phone.Tasks
         public string To { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
-        public void Show() { Phone.Handed.Add("EmailComposeTask: " + To + ": " + Subject + ": " + Body); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("EmailComposeTask: " + To + ": " + Subject + ": " + Body); }
     }
 
     public class WebBrowserTask
     {
         public string URL { get; set; }
-        public void Show() { Phone.Handed.Add("WebBrowserTask: " + URL); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("WebBrowserTask: " + URL); }
     }
 
     public class MarketplaceDetailTask
     {
         public string ContentIdentifier { get; set; }
-        public void Show() { Phone.Handed.Add("MarketplaceDetailTask: " + ContentIdentifier); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("MarketplaceDetailTask: " + ContentIdentifier); }
     }
 
     [Flags]
@@ -45,6 +44,6 @@ namespace Microsoft.Phone.Tasks
     {
         public MediaPlaybackControls Controls { get; set; }
         public Uri Media { get; set; }
-        public void Show() { Phone.Handed.Add("MediaPlayerLauncher: " + Media); }
+        public void Show() { WindowsPhone.StandIn.Phone.Hand("MediaPlayerLauncher: " + Media); }
     }
 }

@@ -1020,7 +1020,7 @@ namespace JalraLia.WP.AdSDK
             ManageMediaEnded((sender as MediaElement).Name);
 
             if (OnMediaEnded != null)
-                OnMediaEnded(new IMMediaEventArgs { Action = "ended", Id = (sender as MediaElement).Name, e = e, expRoutedEvent = (RoutedEventArgs)null });
+                OnMediaEnded(new IMMediaEventArgs { Action = "ended", Id = (sender as MediaElement).Name, e = e, expRoutedEvent = null });
         }
         private void ManageMediaEnded(string id)
         {
@@ -1069,7 +1069,7 @@ namespace JalraLia.WP.AdSDK
                 mediaProgress.Maximum = MediaPlayer.NaturalDuration.TimeSpan.TotalSeconds;
                 MediaCollection[(sender as MediaElement).Name].IsPlaying = true;
                 if (OnMediaOpened != null)
-                    OnMediaOpened(new IMMediaEventArgs { Action = "play", Id = (sender as MediaElement).Name, e = e, expRoutedEvent = (RoutedEventArgs)null });
+                    OnMediaOpened(new IMMediaEventArgs { Action = "play", Id = (sender as MediaElement).Name, e = e, expRoutedEvent = null });
                 // The tracker starts only for registered media, since OnMediaTrack indexes
                 // MediaCollection by Name.
                 if (IsMediaRegistered((sender as MediaElement).Name))
@@ -1083,7 +1083,7 @@ namespace JalraLia.WP.AdSDK
                 // PlayPausedAudio. Such media will not be resumed by it later.
                 MediaCollection[(sender as MediaElement).Name].IsPaused = true;
                 if (OnMediaPaused != null)
-                    OnMediaPaused(new IMMediaEventArgs { Action = "pause", Id = (sender as MediaElement).Name, e = (RoutedEventArgs)null, expRoutedEvent = (RoutedEventArgs)null });
+                    OnMediaPaused(new IMMediaEventArgs { Action = "pause", Id = (sender as MediaElement).Name, e = (RoutedEventArgs)null, expRoutedEvent = null });
             }
             else if ((sender as MediaElement).CurrentState == MediaElementState.Opening)
             {
