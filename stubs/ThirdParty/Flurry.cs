@@ -2,12 +2,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using FlurryWP8SDK.Models;
+using WindowsPhone.StandIn;
 
 namespace FlurryWP8SDK
 {
     public static class Api
     {
         public static readonly List<string> Events = new List<string>();
+
+        static Api() { Phone.Resets.Add(Events.Clear); }
 
         public static void LogEvent(string eventName) { Events.Add(eventName); }
 

@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
-using WindowsPhone.StandIn;
+using StandInPhone = WindowsPhone.StandIn.Phone;
 
 namespace Microsoft.Phone.Scheduler
 {
@@ -37,7 +37,7 @@ namespace Microsoft.Phone.Scheduler
     {
         private static readonly Dictionary<string, ScheduledAction> s_actions = new Dictionary<string, ScheduledAction>();
 
-        static ScheduledActionService() { Phone.Resets.Add(s_actions.Clear); }
+        static ScheduledActionService() { StandInPhone.Resets.Add(s_actions.Clear); }
 
         public static ScheduledAction Find(string name)
         {
@@ -49,13 +49,13 @@ namespace Microsoft.Phone.Scheduler
         {
             if (s_actions.ContainsKey(action.Name)) throw new InvalidOperationException("An action named " + action.Name + " exists already.");
             s_actions.Add(action.Name, action);
-            Phone.Hand("ScheduledActionService: add " + action.Name);
+            StandInPhone.Hand("ScheduledActionService: add " + action.Name);
         }
 
         public static void Remove(string name)
         {
             if (!s_actions.Remove(name)) throw new InvalidOperationException("No action named " + name + ".");
-            Phone.Hand("ScheduledActionService: remove " + name);
+            StandInPhone.Hand("ScheduledActionService: remove " + name);
         }
 
         public static void LaunchForTest(string name, TimeSpan delay)
@@ -80,12 +80,12 @@ namespace Microsoft.Phone.Scheduler
     {
         internal void Invoke(ScheduledTask task)
         {
-            Phone.Hand("ScheduledTaskAgent: " + GetType().Name + " invoked for " + task.Name);
+            StandInPhone.Hand("ScheduledTaskAgent: " + GetType().Name + " invoked for " + task.Name);
             OnInvoke(task);
         }
 
         protected abstract void OnInvoke(ScheduledTask task);
 
-        protected void NotifyComplete() { Phone.Hand("ScheduledTaskAgent: " + GetType().Name + " complete"); }
+        protected void NotifyComplete() { StandInPhone.Hand("ScheduledTaskAgent: " + GetType().Name + " complete"); }
     }
 }

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework.Media;
-using WindowsPhone.StandIn;
+using StandInPhone = WindowsPhone.StandIn.Phone;
 
 namespace WindowsPhone.StandIn
 {
@@ -32,8 +32,8 @@ namespace System.Windows
     {
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            Phone.Hand("MessageBox: " + caption + ": " + messageBoxText);
-            int? answer = Phone.TakeDialogAnswer();
+            StandInPhone.Hand("MessageBox: " + caption + ": " + messageBoxText);
+            int? answer = StandInPhone.TakeDialogAnswer();
             if (answer == 0) return MessageBoxResult.OK;
             return answer == 1 && button == MessageBoxButton.OKCancel ? MessageBoxResult.Cancel : MessageBoxResult.None;
         }
@@ -59,8 +59,8 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons, int focusButton,
             MessageBoxIcon icon, AsyncCallback callback, object state)
         {
-            Phone.Hand("Guide: " + title + ": " + text + " [" + string.Join(", ", buttons) + "]");
-            var result = new Shown { Answer = Phone.TakeDialogAnswer(), AsyncState = state };
+            StandInPhone.Hand("Guide: " + title + ": " + text + " [" + string.Join(", ", buttons) + "]");
+            var result = new Shown { Answer = StandInPhone.TakeDialogAnswer(), AsyncState = state };
             if (callback != null) Deployment.Current.Dispatcher.BeginInvoke(() => callback(result));
             return result;
         }
@@ -80,14 +80,14 @@ namespace Microsoft.Phone.Tasks
         public Uri LinkUri { get; set; }
         public string Message { get; set; }
 
-        public void Show() { Phone.Hand("ShareLinkTask: " + Title + ": " + Message + " " + LinkUri); }
+        public void Show() { StandInPhone.Hand("ShareLinkTask: " + Title + ": " + Message + " " + LinkUri); }
     }
 
     public class ShareMediaTask
     {
         public string FilePath { get; set; }
 
-        public void Show() { Phone.Hand("ShareMediaTask: " + FilePath); }
+        public void Show() { StandInPhone.Hand("ShareMediaTask: " + FilePath); }
     }
 }
 
@@ -106,7 +106,7 @@ namespace Microsoft.Phone.Shell
     {
         private static readonly ShellTile s_main = new ShellTile();
 
-        static ShellTile() { Phone.Resets.Add(() => s_main.BackContent = null); }
+        static ShellTile() { StandInPhone.Resets.Add(() => s_main.BackContent = null); }
 
         /// <summary>The app's tiles on the start screen: its main tile.</summary>
         public static IEnumerable<ShellTile> ActiveTiles { get { return new[] { s_main }; } }
@@ -118,7 +118,7 @@ namespace Microsoft.Phone.Shell
         {
             var flip = data as FlipTileData;
             if (flip != null && flip.BackContent != null) BackContent = flip.BackContent;
-            Phone.Hand("ShellTile: back " + BackContent);
+            StandInPhone.Hand("ShellTile: back " + BackContent);
         }
     }
 }
@@ -130,11 +130,11 @@ namespace Microsoft.Xna.Framework.Media
         /// <summary>Keeps the picture in the app-data folder's "Saved Pictures".</summary>
         public Picture SavePicture(string name, Stream source)
         {
-            var folder = Path.Combine(Phone.AppDataFolder, "Saved Pictures");
+            var folder = Path.Combine(StandInPhone.AppDataFolder, "Saved Pictures");
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, name + ".jpg");
             using (var file = File.Create(path)) source.CopyTo(file);
-            Phone.Hand("MediaLibrary: saved " + name);
+            StandInPhone.Hand("MediaLibrary: saved " + name);
             return new Picture { Name = name, Path = path };
         }
 

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Windows.Foundation;
+using Windows.Storage;
 using WindowsPhone.StandIn;
 
 namespace Windows.Foundation
@@ -112,12 +113,12 @@ namespace System.IO
 {
     public static class WindowsRuntimeStorageExtensions
     {
-        public static Task<Stream> OpenStreamForReadAsync(this Windows.Storage.StorageFile file)
+        public static Task<Stream> OpenStreamForReadAsync(this StorageFile file)
         {
             return Task.FromResult<Stream>(File.OpenRead(file.Path));
         }
 
-        public static Task<Stream> OpenStreamForWriteAsync(this Windows.Storage.StorageFile file)
+        public static Task<Stream> OpenStreamForWriteAsync(this StorageFile file)
         {
             return Task.FromResult<Stream>(new FileStream(file.Path, FileMode.OpenOrCreate, FileAccess.ReadWrite));
         }
