@@ -16,6 +16,7 @@ namespace HillClimbRacing
             UnhandledException += Application_UnhandledException;
 
             InitializeComponent();
+            Resources.Add("LocalizedStrings", new LocalizedStrings());
 
             RootFrame = new PhoneApplicationFrame();
             RootVisual = RootFrame;
