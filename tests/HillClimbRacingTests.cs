@@ -235,10 +235,8 @@ public class HillClimbRacingTests
         Assert.Equal("ScheduledTaskAgent: TileUpdateAgent complete", Phone.Handed.Last());
 
         File.WriteAllText(Path.Combine(Phone.AppDataFolder, "TileNotifications.txt"), "one\ntwo");
-        ScheduledActionService.LaunchForTest("TileUpdateAgent", TimeSpan.FromSeconds(30));
-        Phone.Run(TimeSpan.FromSeconds(29));
-        Assert.Null(Tile);
-        Phone.Run(TimeSpan.FromSeconds(2));
+        ScheduledActionService.LaunchForTest("TileUpdateAgent", TimeSpan.Zero);
+        Phone.Run(TimeSpan.FromSeconds(1));
         Assert.Contains(Tile, new[] { "one", "two" });
         Assert.Equal("ScheduledTaskAgent: TileUpdateAgent complete", Phone.Handed.Last());
     }

@@ -101,6 +101,7 @@ static class Program
         Console.WriteLine("flurry:");
         foreach (var line in Api.Events) Console.WriteLine("  " + line);
         Console.WriteLine("tile back: " + ShellTile.ActiveTiles.First().BackContent);
+        Console.WriteLine("frame rate counter: " + Application.Current.Host.Settings.EnableFrameRateCounter);
         var engine = Engine;
         if (engine == null) { Console.WriteLine("engine: none"); return; }
         Console.WriteLine("engine: window " + engine.WindowBounds + ", native " + engine.NativeResolution + ", render " + engine.RenderResolution

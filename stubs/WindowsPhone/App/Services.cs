@@ -24,18 +24,16 @@ namespace WindowsPhone.StandIn
 
 namespace System.Windows
 {
-    public enum MessageBoxButton { OK = 0, OKCancel = 1 }
+    public enum MessageBoxButton { OK = 0 }
 
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2 }
+    public enum MessageBoxResult { None = 0, OK = 1 }
 
     public static class MessageBox
     {
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
             StandInPhone.Hand("MessageBox: " + caption + ": " + messageBoxText);
-            int? answer = StandInPhone.TakeDialogAnswer();
-            if (answer == 0) return MessageBoxResult.OK;
-            return answer == 1 && button == MessageBoxButton.OKCancel ? MessageBoxResult.Cancel : MessageBoxResult.None;
+            return StandInPhone.TakeDialogAnswer() == 0 ? MessageBoxResult.OK : MessageBoxResult.None;
         }
     }
 }
@@ -135,7 +133,7 @@ namespace Microsoft.Xna.Framework.Media
             var path = Path.Combine(folder, name + ".jpg");
             using (var file = File.Create(path)) source.CopyTo(file);
             StandInPhone.Hand("MediaLibrary: saved " + name);
-            return new Picture { Name = name, Path = path };
+            return new Picture { Path = path };
         }
 
         public void Dispose() { }
@@ -143,7 +141,6 @@ namespace Microsoft.Xna.Framework.Media
 
     public sealed class Picture
     {
-        public string Name { get; internal set; }
         internal string Path;
     }
 }
