@@ -16,7 +16,6 @@ namespace HillClimbRacing
             UnhandledException += Application_UnhandledException;
 
             InitializeComponent();
-            Resources.Add("LocalizedStrings", new LocalizedStrings());
 
             RootFrame = new PhoneApplicationFrame();
             RootVisual = RootFrame;

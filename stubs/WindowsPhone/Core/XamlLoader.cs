@@ -89,6 +89,12 @@ namespace System.Windows
                 if (dot > 0)
                 {
                     var property = type.GetProperty(local.Substring(dot + 1));
+                    var dictionary = property.GetValue(target) as IDictionary;
+                    if (dictionary != null)
+                    {
+                        foreach (var e in child.Elements()) dictionary[(string)e.Attribute(XName.Get("Key", XamlNs))] = Create(e, component, scope);
+                        continue;
+                    }
                     var items = child.Elements().Select(e => Create(e, component, scope)).ToList();
                     var list = property.GetValue(target) as IList;
                     if (list != null && !property.CanWrite)
