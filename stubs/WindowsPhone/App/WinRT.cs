@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage;
-using WindowsPhone.StandIn;
+using StandInPhone = WindowsPhone.StandIn.Phone;
 
 namespace Windows.Foundation
 {
@@ -52,7 +52,7 @@ namespace Windows.ApplicationModel.Store
     {
         public static IAsyncOperation<string> RequestProductPurchaseAsync(string productId, bool includeReceipt)
         {
-            Phone.Hand("Store: purchase " + productId);
+            StandInPhone.Hand("Store: purchase " + productId);
             return new DoneOperation<string>("");
         }
     }
@@ -64,7 +64,7 @@ namespace Windows.System
     {
         public static IAsyncOperation<bool> LaunchUriAsync(Uri uri)
         {
-            Phone.Hand("Launcher: " + uri.OriginalString);
+            StandInPhone.Hand("Launcher: " + uri.OriginalString);
             return new DoneOperation<bool>(true);
         }
     }
@@ -77,7 +77,7 @@ namespace Windows.Storage
     public sealed class ApplicationData
     {
         public static ApplicationData Current { get; } = new ApplicationData();
-        public StorageFolder LocalFolder { get { return new StorageFolder(Phone.AppDataFolder); } }
+        public StorageFolder LocalFolder { get { return new StorageFolder(StandInPhone.AppDataFolder); } }
     }
 
     public sealed class StorageFolder

@@ -22,7 +22,7 @@ namespace Windows.Phone.System.Analytics
 
 namespace Windows.Graphics.Display
 {
-    public enum DisplayOrientations { None = 0, Landscape = 1, Portrait = 2, LandscapeFlipped = 4, PortraitFlipped = 8 }
+    public enum DisplayOrientations { Landscape = 1, Portrait = 2, LandscapeFlipped = 4, PortraitFlipped = 8 }
 
     public static class DisplayProperties
     {

@@ -12,12 +12,10 @@ namespace System.Windows.Media.Imaging
         {
             PixelWidth = pixelWidth;
             PixelHeight = pixelHeight;
-            Pixels = new int[pixelWidth * pixelHeight];
         }
 
         public int PixelWidth { get; private set; }
         public int PixelHeight { get; private set; }
-        public int[] Pixels { get; private set; }
     }
 }
 

@@ -27,8 +27,8 @@ namespace WindowsPhone.StandIn
 
 namespace System.Device.Location
 {
-    public enum GeoPositionAccuracy { Default, High }
-    public enum GeoPositionPermission { Unknown, Granted, Denied }
+    public enum GeoPositionAccuracy { Default }
+    public enum GeoPositionPermission { Granted }
     public enum GeoPositionStatus { Ready, Initializing, NoData, Disabled }
 
     public class GeoCoordinate
@@ -40,8 +40,7 @@ namespace System.Device.Location
 
     public class GeoPosition<T>
     {
-        public GeoPosition(DateTimeOffset timestamp, T location) { Timestamp = timestamp; Location = location; }
-        public DateTimeOffset Timestamp { get; set; }
+        public GeoPosition(T location) { Location = location; }
         public T Location { get; set; }
     }
 
@@ -90,7 +89,7 @@ namespace System.Device.Location
                 if (StatusChanged != null)
                     StatusChanged(this, new GeoPositionStatusChangedEventArgs(location == null ? GeoPositionStatus.NoData : GeoPositionStatus.Ready));
                 if (location != null && PositionChanged != null)
-                    PositionChanged(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, location)));
+                    PositionChanged(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(location)));
             });
         }
     }

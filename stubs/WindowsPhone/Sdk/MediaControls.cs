@@ -22,7 +22,7 @@ namespace System.Windows
 
 namespace System.Windows.Media
 {
-    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped, Individualizing, AcquiringLicense }
+    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped }
 }
 
 namespace System.Windows.Controls

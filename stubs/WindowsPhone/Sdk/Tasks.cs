@@ -38,7 +38,7 @@ namespace Microsoft.Phone.Tasks
     }
 
     [Flags]
-    public enum MediaPlaybackControls { None = 0, Pause = 1, Stop = 2, Skip = 4, FastForward = 8, Rewind = 16, All = 31 }
+    public enum MediaPlaybackControls { Pause = 1, Stop = 2 }
 
     public class MediaPlayerLauncher
     {
