@@ -71,8 +71,7 @@ public class JalraLiaTests : IDisposable
             while (true)
             {
                 var client = listener.AcceptTcpClient();
-                client.GetStream().Read(new byte[65536]);
-                if (body == null) continue;
+                if (client.GetStream().Read(new byte[65536]) == 0 || body == null) continue;
                 client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
                 client.Close();
             }
