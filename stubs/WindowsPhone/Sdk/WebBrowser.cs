@@ -2,7 +2,6 @@
 // the Jint engine with navigator.userAgent, window.external.notify (raises ScriptNotify on the dispatcher) and a
 // document whose style sheets are the page's <style> elements; InvokeScript calls into the same engine.
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
@@ -19,6 +18,7 @@ namespace Microsoft.Phone.Controls
         public const string UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows Phone 8.0; Trident/6.0; IEMobile/10.0; ARM; Touch; StandIn; StandInPhone)";
 
         private Engine m_engine;
+        private string m_html = "";
 
         public WebBrowser()
         {
@@ -33,7 +33,7 @@ namespace Microsoft.Phone.Controls
 
         public void NavigateToString(string html)
         {
-            m_engine = NewPage(html);
+            m_engine = NewPage(m_html = html);
             if (IsScriptEnabled)
             {
                 foreach (Match script in Regex.Matches(html, "<script\\b[^>]*>(.*?)</script\\s*>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
@@ -51,13 +51,19 @@ namespace Microsoft.Phone.Controls
             var args = new NavigatingEventArgs(uri);
             if (Navigating != null) Navigating(this, args);
             if (args.Cancel) return;
-            m_engine = NewPage("");
+            m_engine = NewPage(m_html = "");
             RaiseLoadCompleted(uri);
         }
 
         public object InvokeScript(string scriptName, params string[] args)
         {
             return m_engine.Invoke(scriptName, args).ToObject();
+        }
+
+        /// <summary>The page shown: the string it was given (a page navigated to by URI is empty here).</summary>
+        public string SaveToString()
+        {
+            return m_html;
         }
 
         private Engine NewPage(string html)
@@ -82,21 +88,4 @@ namespace Microsoft.Phone.Controls
             });
         }
     }
-
-    public class NotifyEventArgs : EventArgs
-    {
-        public NotifyEventArgs(string value) { Value = value; }
-        public string Value { get; private set; }
-    }
-
-    public class NavigatingEventArgs : CancelEventArgs
-    {
-        public NavigatingEventArgs(Uri uri) { Uri = uri; }
-        public Uri Uri { get; private set; }
-    }
-}
-
-namespace System.Windows.Navigation
-{
-    public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);
 }
