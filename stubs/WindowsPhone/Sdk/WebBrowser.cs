@@ -2,6 +2,7 @@
 // the Jint engine with navigator.userAgent, window.external.notify (raises ScriptNotify on the dispatcher) and a
 // document whose style sheets are the page's <style> elements; InvokeScript calls into the same engine.
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
@@ -88,4 +89,21 @@ namespace Microsoft.Phone.Controls
             });
         }
     }
+
+    public class NotifyEventArgs : EventArgs
+    {
+        public NotifyEventArgs(string value) { Value = value; }
+        public string Value { get; private set; }
+    }
+
+    public class NavigatingEventArgs : CancelEventArgs
+    {
+        public NavigatingEventArgs(Uri uri) { Uri = uri; }
+        public Uri Uri { get; private set; }
+    }
+}
+
+namespace System.Windows.Navigation
+{
+    public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);
 }
