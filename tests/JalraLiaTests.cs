@@ -86,6 +86,7 @@ public class JalraLiaTests : IDisposable
         var view = Banner(site);
         var shown = new List<string>();
         view.OnAdRequestLoaded += (s, e) => shown.Add(Shown(view).Name);
+        view.OnAdRequestFailed += (s, e) => shown.Add(e.ErrorCode.ToString());
         view.LoadNewAd();
         RunUntil(() => shown.Count == 1);
 

@@ -81,12 +81,13 @@ namespace Microsoft.Phone.Controls
             return engine;
         }
 
+        /// <summary>The page finishes loading after the UI work already queued, as a real page load takes a while.</summary>
         private void RaiseLoadCompleted(Uri uri)
         {
-            Dispatcher.BeginInvoke(() =>
+            Dispatcher.BeginInvoke(() => Dispatcher.BeginInvoke(() =>
             {
                 if (LoadCompleted != null) LoadCompleted(this, new NavigationEventArgs(uri, NavigationMode.New));
-            });
+            }));
         }
     }
 
