@@ -1,8 +1,8 @@
 // Stand-in for the JalraLia ad server: answers the SDK's showad.asm POST with an ad XML built from the request and the
 // ads kept in its folder, and the click URL it put in each ad with the ad's landing target. It listens on 127.0.0.1 and
 // is reached through the proxy setting, so it takes any host name. An https URL comes through the proxy as CONNECT:
-// the stand-in serves that TLS itself, for the asked host, under its own CA (CaFile); a process trusts it when started
-// with SSL_CERT_FILE=CaFile, otherwise the TLS handshake fails as it should.
+// the stand-in serves that TLS itself, for the asked host, under its own CA (CaFile). A client trusts it only when told
+// to (SSL_CERT_FILE=CaFile at its start, or a certificate check that chains to CaFile); otherwise the handshake fails.
 using System;
 using System.Collections.Generic;
 using System.IO;
