@@ -89,15 +89,12 @@ public class HillClimbRacingTests
     public void BackGoesToTheEngineOnceItExistsAndEndsTheAppBefore()
     {
         // The page is shown before its surface is live: Back is the page's usual one and ends the app.
-        var app = Start(() => Application.Current.RootVisual = null);
-        var surface = Surface;
-        LayoutRoot.Children.Remove(surface);
-        app.RootVisual = App.RootFrame;
+        var app = Start(run: false);
         Phone.Back();
         Assert.True(app.IsTerminated);
-        Assert.Null(surface.ManipulationHandler);
+        Assert.Null(Surface.ManipulationHandler);
 
-        LayoutRoot.Children.Add(surface);
+        Phone.Run(TimeSpan.Zero);
         Phone.Back();
         Assert.Equal(1, Engine.BackPresses);
         Assert.Equal(1, Phone.Handed.Count(h => h == "Application.Terminate"));
@@ -139,7 +136,7 @@ public class HillClimbRacingTests
     {
         Start(run: false);
         Assert.Null(AdView);
-        var engine = Engine.Managed;
+        IManagedInterface engine = m_page;
         engine.ShowAds(true);
         Phone.Run(TimeSpan.Zero);
         var first = AdView;

@@ -105,12 +105,13 @@ public class JalraLiaMraidTests : IDisposable
 
         Eval(container, "mraid.setExpandProperties({ width: 300, height: 400 }); mraid.useCustomClose(true); mraid.expand(); mraid.expand()");
         Assert.DoesNotContain(container, view.LayoutRoot.Children);
+        Assert.EndsWith("stateChange \"expanded\"", Heard(container));
         Assert.Equal(Visibility.Collapsed, container.closeButton.Visibility);
         Assert.Equal("@media all and (orientation:portrait) {@-ms-viewport{width:300px}}@media all and (orientation:landscape) {@-ms-viewport{width:400px}}",
             Eval(container, "document.styleSheets[0].ownerNode.innerHTML"));
         Eval(container, "mraid.close()");
         Assert.Contains(container, view.LayoutRoot.Children);
-        Assert.EndsWith("stateChange \"expanded\"; screenPositionChange {\"height\":50,\"width\":320,\"x\":0,\"y\":0}; stateChange \"default\"", Heard(container));
+        Assert.EndsWith("screenPositionChange {\"height\":50,\"width\":320,\"x\":0,\"y\":0}; stateChange \"default\"", Heard(container));
         Eval(container, "mraid.expand('http://shop.example/more'); mraid.expand()");
         Assert.Equal(new[] { "show", "dismiss", "show" }, screens);
 

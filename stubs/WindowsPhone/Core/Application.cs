@@ -40,7 +40,7 @@ namespace System.Windows
                 var old = m_rootVisual;
                 m_rootVisual = value;
                 if (old != null) old.RaiseUnloadedTree();
-                if (value != null) value.RaiseLoadedTree();
+                if (value != null) value.RaiseLoadedLater();
             }
         }
 

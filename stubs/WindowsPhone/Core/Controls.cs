@@ -181,7 +181,7 @@ namespace System.Windows.Controls.Primitives
                 if (m_isOpen == value) return;
                 m_isOpen = value;
                 if (m_child == null) return;
-                if (value) m_child.RaiseLoadedTree(); else m_child.RaiseUnloadedTree();
+                if (value) m_child.RaiseLoadedLater(); else m_child.RaiseUnloadedTree();
             }
         }
 

@@ -146,12 +146,17 @@ namespace System.Windows
             }
         }
 
-        /// <summary>Sets the parent of a child joining this element and raises Loaded in its subtree when it is live.</summary>
+        /// <summary>Sets the parent of a child joining this element; Loaded follows on the dispatcher, as after a layout pass.</summary>
         internal void Adopt(UIElement child)
         {
             if (child == null) return;
             child.TreeParent = this;
-            if (child.IsLive) child.RaiseLoadedTree();
+            child.RaiseLoadedLater();
+        }
+
+        internal void RaiseLoadedLater()
+        {
+            Dispatcher.BeginInvoke(() => { if (IsLive) RaiseLoadedTree(); });
         }
 
         internal void Release(UIElement child)
