@@ -73,15 +73,7 @@ public class JalraLiaMraidTests : IDisposable
         Assert.Equal("screenSizeChange {\"height\":800,\"width\":480}; screenPositionChange {\"height\":50,\"width\":320,\"x\":0,\"y\":0}; " +
             "orientationChange 0; stateChange \"default\"; viewableChange true; placementChange \"inline\"; ready ", Heard(container));
 
-        var ca = X509Certificate2.CreateFromPem(File.ReadAllText(AdServer.CaFile));
-        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-        {
-            var trust = new X509Chain();
-            trust.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-            trust.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-            trust.ChainPolicy.CustomTrustStore.Add(ca);
-            return trust.Build(new X509Certificate2(certificate));
-        };
+        JalraLiaTests.TrustStandInCa();
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.LoadNewAd();
         RunUntil(() => interstitial.State == States.READY);

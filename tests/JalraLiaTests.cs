@@ -39,6 +39,20 @@ public class JalraLiaTests : IDisposable
 
     public void Dispose() { m_server.Stop(); }
 
+    /// <summary>The interstitial's https request is served under the stand-in ad server's own certificate authority.</summary>
+    internal static void TrustStandInCa()
+    {
+        var ca = X509Certificate2.CreateFromPem(File.ReadAllText(AdServer.CaFile));
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+        {
+            var trust = new X509Chain();
+            trust.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            trust.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            trust.ChainPolicy.CustomTrustStore.Add(ca);
+            return trust.Build(new X509Certificate2(certificate));
+        };
+    }
+
     private static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
 
     /// <summary>Runs the dispatcher a second at a time, so replies from the network get in, until done.</summary>
@@ -188,15 +202,7 @@ public class JalraLiaTests : IDisposable
     [Fact]
     public void InterstitialLoadsToReadyWhileNoFillFailsAndShowAdBeforeReadyShowsNothing()
     {
-        var ca = X509Certificate2.CreateFromPem(File.ReadAllText(AdServer.CaFile));
-        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-        {
-            var trust = new X509Chain();
-            trust.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-            trust.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-            trust.ChainPolicy.CustomTrustStore.Add(ca);
-            return trust.Build(new X509Certificate2(certificate));
-        };
+        TrustStandInCa();
         var interstitial = new IMAdInterstitial("unknown-site");
         var events = new List<string>();
         interstitial.OnAdRequestLoaded += (s, e) => events.Add("loaded " + interstitial.State);
