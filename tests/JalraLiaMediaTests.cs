@@ -107,7 +107,7 @@ public class JalraLiaMediaTests : IDisposable
             Heard(container));
         Assert.Equal(90, ((TransformGroup)((Grid)container.Parent).RenderTransform).Children.OfType<RotateTransform>().Single().Angle);
 
-        JalraLiaTests.TrustAdServer();
+        JalraLiaTests.TrustStandInCa();
         Phone.Rotate(PageOrientation.PortraitUp);
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.LoadNewAd();
@@ -160,7 +160,7 @@ public class JalraLiaMediaTests : IDisposable
         Phone.Back();
         Assert.IsType<IMAdView>(((FrameworkElement)container.Parent).Parent);
 
-        JalraLiaTests.TrustAdServer();
+        JalraLiaTests.TrustStandInCa();
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.LoadNewAd();
         JalraLiaTests.RunUntil(() => interstitial.State == States.READY);
