@@ -39,10 +39,10 @@ public class JalraLiaTests : IDisposable
 
     public void Dispose() { m_server.Stop(); }
 
-    private static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
+    internal static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
 
     /// <summary>Runs the dispatcher a second at a time, so replies from the network get in, until done.</summary>
-    private static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }
+    internal static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }
 
     private IMAdView Banner(string appId)
     {
@@ -51,12 +51,12 @@ public class JalraLiaTests : IDisposable
         return view;
     }
 
-    private static IMAdContainer Shown(IMAdView view)
+    internal static IMAdContainer Shown(IMAdView view)
     {
         return view.LayoutRoot.Children.OfType<IMAdContainer>().Single(c => c.Visibility == Visibility.Visible);
     }
 
-    private static string Eval(IMAdContainer container, string script)
+    internal static string Eval(IMAdContainer container, string script)
     {
         return Convert.ToString(((WebBrowser)container.Children[0]).InvokeScript("eval", script));
     }
@@ -185,8 +185,8 @@ public class JalraLiaTests : IDisposable
         Assert.DoesNotContain("#im_c", styles);
     }
 
-    [Fact]
-    public void InterstitialLoadsToReadyWhileNoFillFailsAndShowAdBeforeReadyShowsNothing()
+    /// <summary>Trusts the ad server stand-in's CA for the interstitial's https request.</summary>
+    internal static void TrustAdServer()
     {
         var ca = X509Certificate2.CreateFromPem(File.ReadAllText(AdServer.CaFile));
         ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
@@ -197,6 +197,12 @@ public class JalraLiaTests : IDisposable
             trust.ChainPolicy.CustomTrustStore.Add(ca);
             return trust.Build(new X509Certificate2(certificate));
         };
+    }
+
+    [Fact]
+    public void InterstitialLoadsToReadyWhileNoFillFailsAndShowAdBeforeReadyShowsNothing()
+    {
+        TrustAdServer();
         var interstitial = new IMAdInterstitial("unknown-site");
         var events = new List<string>();
         interstitial.OnAdRequestLoaded += (s, e) => events.Add("loaded " + interstitial.State);

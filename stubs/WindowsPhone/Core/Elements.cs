@@ -119,7 +119,8 @@ namespace System.Windows
             if (Tap != null) Tap(this, new GestureEventArgs());
         }
 
-        internal void RaiseMouseLeftButtonUp()
+        /// <summary>The user lifts the finger that touched the element: MouseLeftButtonUp is raised on it.</summary>
+        public void RaiseMouseLeftButtonUp()
         {
             if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, new MouseButtonEventArgs());
         }

@@ -46,7 +46,7 @@ namespace Microsoft.Phone.Controls
 
         public void GoBack()
         {
-            if (!CanGoBack || !Leave(null, NavigationMode.Back)) return;
+            if (!CanGoBack || !Leave(BackStack.Peek().Source, NavigationMode.Back)) return;
             var page = BackStack.Pop();
             Show(page, page.Source, NavigationMode.Back);
         }

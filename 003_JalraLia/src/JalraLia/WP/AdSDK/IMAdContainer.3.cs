@@ -212,7 +212,7 @@ namespace JalraLia.WP.AdSDK
             }
             else if (actionName.ToLower().Equals("mail"))
             {
-                RaiseLeaveApplicationEvent(actionName);
+                RaiseLeaveApplicationEvent(JalraLiaAdEventTypes.onsendmail.ToString());
                 LauncherHelper.LaunchCTA(clickURL, actionName);
             }else {
                 // Any unrecognised action falls back to the system browser.
