@@ -182,7 +182,7 @@ public class JalraLiaClickTests : IDisposable
     [Fact]
     public void InterstitialShowsFullScreenUntilItsCloseButtonBackOrTheAdsCloseDismissIt()
     {
-        JalraLiaTests.TrustAdServer();
+        JalraLiaTests.TrustStandInCa();
         m_server.Ads.RemoveAll(ad => ad.Type != "rm");
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.OnAdRequestLoaded += (s, e) => m_events.Add("loaded");
@@ -194,6 +194,7 @@ public class JalraLiaClickTests : IDisposable
             interstitial.LoadNewAd();
             Assert.Equal("loaded", Next());
             interstitial.ShowAd();
+            Phone.Run(TimeSpan.FromSeconds(1));
             Assert.Equal(new object[] { "show", States.ACTIVE, true, false, "True", Visibility.Visible },
                 new object[] { m_events.Last(), interstitial.State, interstitial.interstitialPopUp.IsOpen, SystemTray.IsVisible,
                     JalraLiaTests.Eval(container, "mraid.isViewable()"), container.closeButton.Visibility });
