@@ -53,7 +53,7 @@ public class JalraLiaTests : IDisposable
         };
     }
 
-    private static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
+    internal static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
 
     /// <summary>Runs the dispatcher a second at a time, so replies from the network get in, until done.</summary>
     internal static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }
