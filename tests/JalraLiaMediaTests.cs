@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Device.Location;
 using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
@@ -126,6 +127,8 @@ public class JalraLiaMediaTests : IDisposable
     {
         Phone.Location = new GeoCoordinate(59.9, 10.75);
         Assert.False(CapabilityInfo.IsLocationCapability);
+        // The app declares no location capability: the test adds it to the capabilities read from the manifest.
+        var capabilities = (List<string>)typeof(CapabilityInfo).GetField("capabilities", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         var view = new IMAdView(m_server.Sites.First(), IMAdView.JALRALIA_AD_UNIT_320X50);
         m_page.LayoutRoot.Children.Add(view);
         var sent = new List<string>();
@@ -134,8 +137,8 @@ public class JalraLiaMediaTests : IDisposable
         {
             foreach (var (capability, allowed) in new[] { (false, true), (true, true), (true, false), (false, true) })
             {
-                CapabilityInfo.capabilities.Remove("ID_CAP_LOCATION");
-                if (capability) CapabilityInfo.capabilities.Add("ID_CAP_LOCATION");
+                capabilities.Remove("ID_CAP_LOCATION");
+                if (capability) capabilities.Add("ID_CAP_LOCATION");
                 view.LoadNewAd(new IMAdRequest { LocationInquiryAllowed = allowed });
                 int count = sent.Count;
                 JalraLiaTests.RunUntil(() => sent.Count > count);
@@ -143,7 +146,7 @@ public class JalraLiaMediaTests : IDisposable
         }
         finally
         {
-            CapabilityInfo.capabilities.Remove("ID_CAP_LOCATION");
+            capabilities.Remove("ID_CAP_LOCATION");
         }
         Assert.Equal(new[] { null, "59.9,10.75", null, null }, sent);
     }

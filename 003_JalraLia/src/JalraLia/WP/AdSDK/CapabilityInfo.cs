@@ -10,7 +10,7 @@ namespace JalraLia.WP.AdSDK
     /// </summary>
     internal static class CapabilityInfo
     {
-        internal static List<string> capabilities;
+        private static List<string> capabilities;
 
         internal static bool IsNetworkingCapability { get { return HasCapability("ID_CAP_NETWORKING"); } }
         internal static bool IsDeviceIdentityCapability { get { return HasCapability("ID_CAP_IDENTITY_DEVICE"); } }
