@@ -19,7 +19,6 @@ public class JalraLiaClickTests : IDisposable
     public JalraLiaClickTests()
     {
         Phone.Reset();
-        IMAdView.IsCTAInProgress = false;
         JalraLiaTests.Proxy(m_server.Start());
         new App().RootVisual = m_frame;
         m_frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
@@ -75,7 +74,6 @@ public class JalraLiaClickTests : IDisposable
         var opened = new List<string>();
         for (int i = 0; i < m_server.Ads.Count; i++)
         {
-            IMAdView.IsCTAInProgress = false; // the user came back from the last task
             view.LoadNewAd();
             Assert.Equal("loaded", Next());
             if (i == 1) JalraLiaTests.Eval(JalraLiaTests.Shown(view), "search('hill climb')"); else Tap(view);

@@ -37,7 +37,6 @@ public class JalraLiaMraidTests : IDisposable
     public void Dispose()
     {
         m_server.Stop();
-        IMAdView.IsCTAInProgress = false; // the user is back from the phone's task
     }
 
     private static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }

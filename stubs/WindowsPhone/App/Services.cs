@@ -78,14 +78,14 @@ namespace Microsoft.Phone.Tasks
         public Uri LinkUri { get; set; }
         public string Message { get; set; }
 
-        public void Show() { StandInPhone.Hand("ShareLinkTask: " + Title + ": " + Message + " " + LinkUri); }
+        public void Show() { StandInPhone.ShowTask("ShareLinkTask: " + Title + ": " + Message + " " + LinkUri); }
     }
 
     public class ShareMediaTask
     {
         public string FilePath { get; set; }
 
-        public void Show() { StandInPhone.Hand("ShareMediaTask: " + FilePath); }
+        public void Show() { StandInPhone.ShowTask("ShareMediaTask: " + FilePath); }
     }
 }
 

@@ -64,7 +64,7 @@ namespace Windows.System
     {
         public static IAsyncOperation<bool> LaunchUriAsync(Uri uri)
         {
-            StandInPhone.Hand("Launcher: " + uri.OriginalString);
+            StandInPhone.ShowTask("Launcher: " + uri.OriginalString);
             return new DoneOperation<bool>(true);
         }
     }

@@ -62,6 +62,27 @@ namespace Microsoft.Phone.Controls
             else Application.Current.Terminate();
         }
 
+        /// <summary>A launcher or chooser takes the user out of the app; when it is done the user comes back to the page.</summary>
+        internal void LeaveForTask()
+        {
+            var page = Content as PhoneApplicationPage;
+            if (page == null || page.Source == null) return;
+            var external = new Uri("app://external/");
+            var leave = new NavigatingCancelEventArgs(external, NavigationMode.New);
+            if (Navigating != null) Navigating(this, leave);
+            NavigationService.RaiseNavigating(leave);
+            page.RaiseNavigatedFrom(new NavigationEventArgs(external, NavigationMode.New));
+            Dispatcher.BeginInvoke(() =>
+            {
+                var back = new NavigatingCancelEventArgs(page.Source, NavigationMode.Back);
+                if (Navigating != null) Navigating(this, back);
+                NavigationService.RaiseNavigating(back);
+                var args = new NavigationEventArgs(page.Source, NavigationMode.Back) { Content = page };
+                page.RaiseNavigatedTo(args);
+                if (Navigated != null) Navigated(this, args);
+            });
+        }
+
         private bool Leave(Uri target, NavigationMode mode)
         {
             var args = new NavigatingCancelEventArgs(target, mode);
@@ -179,6 +200,14 @@ namespace WindowsPhone.StandIn
 
         /// <summary>The user presses the hardware Back key.</summary>
         public static void Back() { Frame.PressBack(); }
+
+        /// <summary>A launcher or chooser is shown: the phone is handed it and the user leaves the app for it and comes back.</summary>
+        public static void ShowTask(string line)
+        {
+            Hand(line);
+            var frame = Application.Current == null ? null : Frame;
+            if (frame != null) frame.Dispatcher.BeginInvoke(frame.LeaveForTask);
+        }
 
         /// <summary>The user turns the phone.</summary>
         public static void Rotate(Microsoft.Phone.Controls.PageOrientation orientation)

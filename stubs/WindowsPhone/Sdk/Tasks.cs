@@ -1,5 +1,5 @@
-// Stands in for the phone platform: the launchers the ad SDK opens. Show() hands the task to the phone,
-// which here is a line in Phone.Handed.
+// Stands in for the phone platform: the launchers the ad SDK opens. Show() hands the task to the phone (a line in
+// Phone.Handed), which takes the user out of the app and back.
 using System;
 
 namespace Microsoft.Phone.Tasks
@@ -7,14 +7,14 @@ namespace Microsoft.Phone.Tasks
     public class PhoneCallTask
     {
         public string PhoneNumber { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("PhoneCallTask: " + PhoneNumber); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("PhoneCallTask: " + PhoneNumber); }
     }
 
     public class SmsComposeTask
     {
         public string To { get; set; }
         public string Body { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("SmsComposeTask: " + To + ": " + Body); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("SmsComposeTask: " + To + ": " + Body); }
     }
 
     public class EmailComposeTask
@@ -22,19 +22,19 @@ namespace Microsoft.Phone.Tasks
         public string To { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("EmailComposeTask: " + To + ": " + Subject + ": " + Body); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("EmailComposeTask: " + To + ": " + Subject + ": " + Body); }
     }
 
     public class WebBrowserTask
     {
         public string URL { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("WebBrowserTask: " + URL); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("WebBrowserTask: " + URL); }
     }
 
     public class MarketplaceDetailTask
     {
         public string ContentIdentifier { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("MarketplaceDetailTask: " + ContentIdentifier); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("MarketplaceDetailTask: " + ContentIdentifier); }
     }
 
     [Flags]
@@ -44,6 +44,6 @@ namespace Microsoft.Phone.Tasks
     {
         public MediaPlaybackControls Controls { get; set; }
         public Uri Media { get; set; }
-        public void Show() { WindowsPhone.StandIn.Phone.Hand("MediaPlayerLauncher: " + Media); }
+        public void Show() { WindowsPhone.StandIn.Phone.ShowTask("MediaPlayerLauncher: " + Media); }
     }
 }
