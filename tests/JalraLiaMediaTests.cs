@@ -14,39 +14,16 @@ using Microsoft.Phone.Controls;
 using WindowsPhone.StandIn;
 using Xunit;
 
-public class JalraLiaMediaTests : IDisposable
+public class JalraLiaMediaTests : RichMediaAdTests
 {
-    // A rich-media creative that keeps every event it hears.
-    private const string Listening = "<script src='mraid.js'></script><script>var heard = []; ('mediaTracking mediaTimeUpdate audioVolumeChange " +
-        "videoVolumeChange mediaError error screenSizeChange screenPositionChange orientationChange').split(' ').forEach(function (e) { " +
-        "mraid.addEventListener(e, function () { heard.push(e + ' ' + Array.prototype.map.call(arguments, function (a) { return JSON.stringify(a); }).join()); }); });</script>";
-    private readonly AdServer m_server = new AdServer();
-    private readonly AdPage m_page;
-
-    public JalraLiaMediaTests()
-    {
-        Phone.Reset();
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + m_server.Start());
-        m_server.Ads.Clear();
-        m_server.Ads.Add(new AdServer.Ad { Type = "rm", ActionName = "web", Target = "http://shop.example/", Markup = Listening });
-        var frame = new PhoneApplicationFrame();
-        new App().RootVisual = frame;
-        frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
-        m_page = (AdPage)frame.Content;
-    }
-
-    public void Dispose() { m_server.Stop(); }
+    public JalraLiaMediaTests() : base("mediaTracking mediaTimeUpdate audioVolumeChange videoVolumeChange mediaError error screenSizeChange " +
+        "screenPositionChange orientationChange") { }
 
     private IMAdContainer LoadBanner()
     {
-        var view = new IMAdView(m_server.Sites.First(), IMAdView.JALRALIA_AD_UNIT_320X50);
-        m_page.LayoutRoot.Children.Add(view);
-        bool loaded = false;
-        view.OnAdRequestLoaded += (s, e) => loaded = true;
-        view.LoadNewAd();
-        JalraLiaTests.RunUntil(() => loaded);
-        Heard(JalraLiaTests.Shown(view));
-        return JalraLiaTests.Shown(view);
+        var container = LoadBanner(new IMAdView(m_server.Sites.First(), IMAdView.JALRALIA_AD_UNIT_320X50));
+        Heard(container);
+        return container;
     }
 
     /// <summary>Runs the ad's script, lets the SDK act on what it sent and the clock run, and tells what the ad heard since last asked.</summary>

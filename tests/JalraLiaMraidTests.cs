@@ -13,21 +13,20 @@ using Microsoft.Phone.Controls;
 using WindowsPhone.StandIn;
 using Xunit;
 
-public class JalraLiaMraidTests : IDisposable
+/// <summary>A page on a fresh phone, served a rich-media ad that keeps every event of the given names it hears.</summary>
+public abstract class RichMediaAdTests : IDisposable
 {
-    // A rich-media creative that keeps every event it hears.
-    private const string Listening = "<script src='mraid.js'></script><script>var heard = []; ('ready stateChange viewableChange placementChange " +
-        "orientationChange screenSizeChange screenPositionChange error').split(' ').forEach(function (e) { mraid.addEventListener(e, " +
-        "function () { heard.push(e + ' ' + Array.prototype.map.call(arguments, function (a) { return JSON.stringify(a); }).join()); }); });</script>";
-    private readonly AdServer m_server = new AdServer();
-    private readonly AdPage m_page;
+    protected readonly AdServer m_server = new AdServer();
+    protected readonly AdPage m_page;
 
-    public JalraLiaMraidTests()
+    protected RichMediaAdTests(string events)
     {
         Phone.Reset();
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + m_server.Start());
+        JalraLiaTests.Proxy(m_server.Start());
         m_server.Ads.Clear();
-        m_server.Ads.Add(new AdServer.Ad { Type = "rm", ActionName = "web", Target = "http://shop.example/", Markup = Listening });
+        m_server.Ads.Add(new AdServer.Ad { Type = "rm", ActionName = "web", Target = "http://shop.example/", Markup =
+            "<script src='mraid.js'></script><script>var heard = []; ('" + events + "').split(' ').forEach(function (e) { mraid.addEventListener(e, " +
+            "function () { heard.push(e + ' ' + Array.prototype.map.call(arguments, function (a) { return JSON.stringify(a); }).join()); }); });</script>" });
         var frame = new PhoneApplicationFrame();
         new App().RootVisual = frame;
         frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
@@ -39,10 +38,8 @@ public class JalraLiaMraidTests : IDisposable
         m_server.Stop();
     }
 
-    private static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }
-
     /// <summary>Runs a script in the ad, after and before the SDK acts on what the ad sent.</summary>
-    private static string Eval(IMAdContainer container, string script)
+    private protected static string Eval(IMAdContainer container, string script)
     {
         Phone.Run(TimeSpan.FromSeconds(1));
         string result = Convert.ToString(((WebBrowser)container.Children[0]).InvokeScript("eval", script));
@@ -50,17 +47,22 @@ public class JalraLiaMraidTests : IDisposable
         return result;
     }
 
-    private static string Heard(IMAdContainer container) { return Eval(container, "var h = heard; heard = []; h.join('; ')"); }
+    private protected static string Heard(IMAdContainer container) { return Eval(container, "var h = heard; heard = []; h.join('; ')"); }
 
-    private IMAdContainer LoadBanner(IMAdView view)
+    private protected IMAdContainer LoadBanner(IMAdView view)
     {
         m_page.LayoutRoot.Children.Add(view);
         bool loaded = false;
         view.OnAdRequestLoaded += (s, e) => loaded = true;
         view.LoadNewAd();
-        RunUntil(() => loaded);
-        return view.LayoutRoot.Children.OfType<IMAdContainer>().Single(c => c.Visibility == Visibility.Visible);
+        JalraLiaTests.RunUntil(() => loaded);
+        return JalraLiaTests.Shown(view);
     }
+}
+
+public class JalraLiaMraidTests : RichMediaAdTests
+{
+    public JalraLiaMraidTests() : base("ready stateChange viewableChange placementChange orientationChange screenSizeChange screenPositionChange error") { }
 
     [Fact]
     public void RichMediaAdsGetTheBridgeAndHearTheirStartingState()
@@ -75,7 +77,7 @@ public class JalraLiaMraidTests : IDisposable
         JalraLiaTests.TrustStandInCa();
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.LoadNewAd();
-        RunUntil(() => interstitial.State == States.READY);
+        JalraLiaTests.RunUntil(() => interstitial.State == States.READY);
         Assert.Equal("screenSizeChange {\"height\":800,\"width\":480}; screenPositionChange {\"height\":null,\"width\":null,\"x\":0,\"y\":0}; " +
             "orientationChange 0; screenSizeChange {\"height\":800,\"width\":480}; placementChange \"interstitial\"; ready ; stateChange \"default\"",
             Heard(interstitial.imAdContainer));
@@ -111,7 +113,7 @@ public class JalraLiaMraidTests : IDisposable
         Assert.Equal(new[] { "show", "dismiss", "show", "show", "leave", "leave", "leave", "leave" }, screens);
         Assert.Equal(new[] { "EmailComposeTask: ads@shop.example: Hi: More", "PhoneCallTask: 5550100", "WebBrowserTask: http://shop.example/",
             "SmsComposeTask: 5550100: Hi" }, Phone.Handed);
-        RunUntil(() => m_server.Requests.Count == 2);
+        JalraLiaTests.RunUntil(() => m_server.Requests.Count == 2);
         Assert.Equal("GET http://track.example/ping", m_server.Requests.Select(r => r.Method + " " + r.Url).Last());
 
         Eval(container, "mraidview.send('phone'); mraidview.send('setExpandProperties', '{'); mraidview.send('useCustomClose', 'yes'); " +
