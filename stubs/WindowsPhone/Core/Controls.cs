@@ -54,16 +54,13 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), new PropertyMetadata(0));
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), new PropertyMetadata(0));
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
         public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
 
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
 
         public static void SetRow(UIElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetRow(UIElement element) { return (int)element.GetValue(RowProperty); }
         public static void SetColumn(UIElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static void SetRowSpan(UIElement element, int value) { element.SetValue(RowSpanProperty, value); }
         public static void SetColumnSpan(UIElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
@@ -84,9 +81,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), new PropertyMetadata(0));
 
         public static void SetLeft(UIElement element, double value) { element.SetValue(LeftProperty, value); }
-        public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
         public static void SetTop(UIElement element, double value) { element.SetValue(TopProperty, value); }
-        public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
     }
 
     public enum Orientation { Vertical, Horizontal }

@@ -18,13 +18,7 @@ namespace System.Windows.Threading
         private readonly object m_gate = new object();
         private readonly Queue<Action> m_queue = new Queue<Action>();
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-        private Thread m_thread;
         internal TimeSpan Now;
-
-        public bool CheckAccess()
-        {
-            return m_thread == null || m_thread == Thread.CurrentThread;
-        }
 
         public DispatcherOperation BeginInvoke(Action a)
         {
@@ -48,7 +42,6 @@ namespace System.Windows.Threading
         internal void Run(TimeSpan span)
         {
             var end = Now + span;
-            m_thread = Thread.CurrentThread;
             bool active = true;
             while (true)
             {

@@ -17,8 +17,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
 
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;
@@ -194,7 +192,6 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public Style Style { get; set; }
-        public object Tag { get; set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public DependencyObject Parent { get { return TreeParent; } }
 
@@ -254,12 +251,6 @@ namespace System.Windows
         internal void OnUnloaded()
         {
             if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
-        }
-
-        /// <summary>The element's size changed: LayoutUpdated is raised, as a layout pass would.</summary>
-        public void UpdateLayout()
-        {
-            if (LayoutUpdated != null) LayoutUpdated(this, EventArgs.Empty);
         }
     }
 

@@ -74,11 +74,6 @@ namespace System.Windows.Media
 
     public partial class CompositeTransform : Transform
     {
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
-        public double Rotation { get; set; }
-        public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
     }
 
     public partial class Projection : DependencyObject
