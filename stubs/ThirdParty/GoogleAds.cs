@@ -6,9 +6,9 @@ using WindowsPhone.StandIn;
 
 namespace GoogleAds
 {
-    public enum AdFormats { Banner, SmartBanner }
+    public enum AdFormats { Banner }
 
-    public enum ErrorCode { NoFill, NetworkError, InternalError, InvalidRequest }
+    public enum ErrorCode { NoFill }
 
     public class AdRequest
     {

@@ -16,9 +16,9 @@ namespace Inneractive.Ad
         public static bool DeliverDefaultAd;
         private bool m_shown;
 
-        public enum IaAdType { IaAdType_Banner, IaAdType_Text, IaAdType_FullscreenBanner }
+        public enum IaAdType { IaAdType_Banner }
 
-        public enum IaOptionalParams { Key_Age, Key_Gender, Key_Keywords, Key_Location, Key_Distribution_Id, Key_External_Id, Key_OptionalAdWidth, Key_Alignment }
+        public enum IaOptionalParams { }
 
         public InneractiveAd(string appId, IaAdType adType, int reloadTime, Dictionary<IaOptionalParams, string> optionalParams)
         {

@@ -40,7 +40,7 @@ namespace System.Windows
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
-    public enum MessageBoxIcon { None, Alert, Error, Warning }
+    public enum MessageBoxIcon { None }
 
     public static class Guide
     {

@@ -18,7 +18,7 @@ namespace Windows.Foundation
         public override string ToString() { return Width + " x " + Height; }
     }
 
-    public enum AsyncStatus { Started, Completed, Canceled, Error }
+    public enum AsyncStatus { Completed }
 
     public delegate void AsyncOperationCompletedHandler<TResult>(IAsyncOperation<TResult> asyncInfo, AsyncStatus asyncStatus);
 

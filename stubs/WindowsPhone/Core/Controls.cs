@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows.Media;
 
 namespace System.Windows.Controls
@@ -27,19 +26,6 @@ namespace System.Windows.Controls
             base.RemoveItem(index);
             m_owner.Release(item);
         }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            RemoveItem(index);
-            InsertItem(index, item);
-        }
-
-        protected override void ClearItems()
-        {
-            var items = this.ToList();
-            base.ClearItems();
-            foreach (var item in items) m_owner.Release(item);
-        }
     }
 
     public partial class Panel : FrameworkElement
@@ -52,9 +38,9 @@ namespace System.Windows.Controls
 
     public partial class Grid : Panel
     {
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), new PropertyMetadata(0));
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), new PropertyMetadata(0));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
+        public static readonly DependencyProperty RowProperty = new DependencyProperty("Row", typeof(Grid));
+        public static readonly DependencyProperty ColumnProperty = new DependencyProperty("Column", typeof(Grid));
+        public static readonly DependencyProperty ColumnSpanProperty = new DependencyProperty("ColumnSpan", typeof(Grid));
 
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
@@ -76,15 +62,15 @@ namespace System.Windows.Controls
 
     public partial class Canvas : Panel
     {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), new PropertyMetadata(0));
+        public static readonly DependencyProperty LeftProperty = new DependencyProperty("Left", typeof(Canvas));
+        public static readonly DependencyProperty TopProperty = new DependencyProperty("Top", typeof(Canvas));
+        public static readonly DependencyProperty ZIndexProperty = new DependencyProperty("ZIndex", typeof(Canvas));
 
         public static void SetLeft(UIElement element, double value) { element.SetValue(LeftProperty, value); }
         public static void SetTop(UIElement element, double value) { element.SetValue(TopProperty, value); }
     }
 
-    public enum Orientation { Vertical, Horizontal }
+    public enum Orientation { Horizontal }
 
     public partial class StackPanel : Panel
     {
@@ -124,8 +110,6 @@ namespace System.Windows.Controls
     public partial class Control : FrameworkElement
     {
         public Brush Background { get; set; }
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
     }
 
     public partial class ContentControl : Control

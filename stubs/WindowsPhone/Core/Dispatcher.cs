@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 
 namespace System.Windows.Threading
@@ -28,15 +27,6 @@ namespace System.Windows.Threading
                 Monitor.PulseAll(m_gate);
             }
             return new DispatcherOperation();
-        }
-
-        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-        {
-            return BeginInvoke(() =>
-            {
-                try { d.DynamicInvoke(args); }
-                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-            });
         }
 
         internal void Run(TimeSpan span)

@@ -17,15 +17,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
 
-        public object GetValue(DependencyProperty dp)
-        {
-            object value;
-            if (m_values.TryGetValue(dp, out value)) return value;
-            var property = GetType().GetProperty(dp.Name);
-            if (property != null && property.CanRead && property.GetIndexParameters().Length == 0) return property.GetValue(this);
-            return dp.DefaultValue;
-        }
-
         public void SetValue(DependencyProperty dp, object value)
         {
             var property = GetType().GetProperty(dp.Name);
@@ -38,32 +29,15 @@ namespace System.Windows
 
     public partial class DependencyProperty
     {
+        internal DependencyProperty(string name, Type ownerType) { Name = name; OwnerType = ownerType; }
         public string Name { get; private set; }
-        public Type PropertyType { get; private set; }
         public Type OwnerType { get; private set; }
-        internal object DefaultValue;
-
-        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
-        {
-            return new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, DefaultValue = metadata == null ? null : metadata.DefaultValue };
-        }
-
-        public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
-        {
-            return Register(name, propertyType, ownerType, metadata);
-        }
-    }
-
-    public partial class PropertyMetadata
-    {
-        public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
-        public object DefaultValue { get; private set; }
     }
 
     public enum Visibility { Visible, Collapsed }
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum TextWrapping { NoWrap, Wrap }
+    public enum TextWrapping { NoWrap }
 
     public partial struct Thickness
     {
@@ -121,11 +95,6 @@ namespace System.Windows
         public void RaiseMouseLeftButtonUp()
         {
             if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, new MouseButtonEventArgs());
-        }
-
-        internal void RaiseManipulationCompleted()
-        {
-            if (ManipulationCompleted != null) ManipulationCompleted(this, new ManipulationCompletedEventArgs());
         }
 
         internal bool IsLive
@@ -192,7 +161,6 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public Style Style { get; set; }
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public DependencyObject Parent { get { return TreeParent; } }
 
         public event RoutedEventHandler Loaded;
@@ -256,7 +224,6 @@ namespace System.Windows
 
     public partial class Style
     {
-        public Type TargetType { get; set; }
     }
 
     public partial class ResourceDictionary : Dictionary<object, object>
@@ -277,12 +244,10 @@ namespace System.Windows.Input
 {
     public partial class GestureEventArgs : RoutedEventArgs
     {
-        public bool Handled { get; set; }
     }
 
     public partial class MouseButtonEventArgs : RoutedEventArgs
     {
-        public bool Handled { get; set; }
     }
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);

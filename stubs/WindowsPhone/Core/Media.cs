@@ -15,8 +15,6 @@ namespace System.Windows.Media
 
         public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
 
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
-
         /// <summary>Parses a XAML colour: #AARRGGBB, #RRGGBB or a name from Colors.</summary>
         internal static Color Parse(string text)
         {
@@ -42,12 +40,10 @@ namespace System.Windows.Media
 
     public partial class Brush : DependencyObject
     {
-        public double Opacity { get; set; } = 1.0;
     }
 
     public partial class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
         public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
     }
@@ -61,7 +57,7 @@ namespace System.Windows.Media
     {
     }
 
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { None }
 
     public partial class Transform : GeneralTransform
     {
@@ -89,7 +85,6 @@ namespace System.Windows.Media.Imaging
 
     public partial class BitmapImage : BitmapSource
     {
-        public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
     }

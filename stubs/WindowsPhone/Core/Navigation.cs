@@ -1,10 +1,9 @@
 // Stand-in for the phone's page navigation (Microsoft.Phone.Controls, System.Windows.Navigation): the frame finds a
-// page class through its XAML's x:Class, creates it, raises Navigating/Navigated and shows it; Back asks the page first,
-// then goes back or ends the app.
+// page class through its XAML's x:Class, creates it, raises Navigating (on the page's NavigationService) and shows it;
+// Back asks the page first, then goes back or ends the app.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -18,13 +17,10 @@ namespace Microsoft.Phone.Controls
 
         public PhoneApplicationFrame()
         {
-            NavigationService = new NavigationService(this);
+            NavigationService = new NavigationService();
         }
 
         internal NavigationService NavigationService { get; private set; }
-
-        public event NavigatingCancelEventHandler Navigating;
-        public event NavigatedEventHandler Navigated;
 
         public bool CanGoBack { get { return BackStack.Count > 0; } }
 
@@ -40,7 +36,7 @@ namespace Microsoft.Phone.Controls
             var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(className, true));
             var old = Content as PhoneApplicationPage;
             if (old != null) BackStack.Push(old);
-            Show(page, source, NavigationMode.New);
+            Show(page, source);
             return true;
         }
 
@@ -48,7 +44,7 @@ namespace Microsoft.Phone.Controls
         {
             if (!CanGoBack || !Leave(BackStack.Peek().Source, NavigationMode.Back)) return;
             var page = BackStack.Pop();
-            Show(page, page.Source, NavigationMode.Back);
+            Show(page, page.Source);
         }
 
         /// <summary>The user presses the hardware Back key.</summary>
@@ -67,41 +63,22 @@ namespace Microsoft.Phone.Controls
         {
             var page = Content as PhoneApplicationPage;
             if (page == null || page.Source == null) return;
-            var external = new Uri("app://external/");
-            var leave = new NavigatingCancelEventArgs(external, NavigationMode.New);
-            if (Navigating != null) Navigating(this, leave);
-            NavigationService.RaiseNavigating(leave);
-            page.RaiseNavigatedFrom(new NavigationEventArgs(external, NavigationMode.New));
-            Dispatcher.BeginInvoke(() =>
-            {
-                var back = new NavigatingCancelEventArgs(page.Source, NavigationMode.Back);
-                if (Navigating != null) Navigating(this, back);
-                NavigationService.RaiseNavigating(back);
-                var args = new NavigationEventArgs(page.Source, NavigationMode.Back) { Content = page };
-                page.RaiseNavigatedTo(args);
-                if (Navigated != null) Navigated(this, args);
-            });
+            NavigationService.RaiseNavigating(new NavigatingCancelEventArgs(new Uri("app://external/"), NavigationMode.New));
+            Dispatcher.BeginInvoke(() => NavigationService.RaiseNavigating(new NavigatingCancelEventArgs(page.Source, NavigationMode.Back)));
         }
 
         private bool Leave(Uri target, NavigationMode mode)
         {
             var args = new NavigatingCancelEventArgs(target, mode);
-            if (Navigating != null) Navigating(this, args);
-            if (!args.Cancel) NavigationService.RaiseNavigating(args);
-            if (args.Cancel) return false;
-            var old = Content as PhoneApplicationPage;
-            if (old != null) old.RaiseNavigatedFrom(new NavigationEventArgs(target, mode));
-            return true;
+            NavigationService.RaiseNavigating(args);
+            return !args.Cancel;
         }
 
-        private void Show(PhoneApplicationPage page, Uri source, NavigationMode mode)
+        private void Show(PhoneApplicationPage page, Uri source)
         {
             page.Source = source;
             page.NavigationService = NavigationService;
             Content = page;
-            var args = new NavigationEventArgs(source, mode) { Content = page };
-            page.RaiseNavigatedTo(args);
-            if (Navigated != null) Navigated(this, args);
         }
     }
 
@@ -122,12 +99,7 @@ namespace Microsoft.Phone.Controls
             if (BackKeyPress != null) BackKeyPress(this, e);
         }
 
-        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-
         internal void RaiseBackKeyPress(CancelEventArgs e) { OnBackKeyPress(e); }
-        internal void RaiseNavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
-        internal void RaiseNavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
 
         /// <summary>The phone turns: the page takes the new orientation and raises OrientationChanged.</summary>
         internal void Rotate(PageOrientation orientation)
@@ -137,7 +109,7 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum PageOrientation { None = 0, Portrait = 1, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
 
     public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
 
@@ -150,19 +122,13 @@ namespace Microsoft.Phone.Controls
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+    public enum NavigationMode { New, Back }
 
     public partial class NavigationService
     {
-        private readonly Microsoft.Phone.Controls.PhoneApplicationFrame m_frame;
-
-        internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { m_frame = frame; }
+        internal NavigationService() { }
 
         public event NavigatingCancelEventHandler Navigating;
-
-        public bool CanGoBack { get { return m_frame.CanGoBack; } }
-        public bool Navigate(Uri source) { return m_frame.Navigate(source); }
-        public void GoBack() { m_frame.GoBack(); }
 
         internal void RaiseNavigating(NavigatingCancelEventArgs e)
         {
@@ -175,7 +141,6 @@ namespace System.Windows.Navigation
         public NavigationEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public object Content { get; set; }
     }
 
     public partial class NavigatingCancelEventArgs : CancelEventArgs
@@ -186,7 +151,6 @@ namespace System.Windows.Navigation
     }
 
     public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
-    public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 }
 
 namespace WindowsPhone.StandIn

@@ -52,8 +52,6 @@ namespace System.IO.IsolatedStorage
 
         public void Add(string key, object value) { m_values.Add(key, value); }
 
-        public bool Remove(string key) { return m_values.Remove(key); }
-
         public bool TryGetValue<T>(string key, out T value)
         {
             object found;

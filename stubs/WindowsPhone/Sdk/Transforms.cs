@@ -12,7 +12,7 @@ namespace System.Windows.Media
 
     public class TranslateTransform : Transform
     {
-        public static readonly DependencyProperty XProperty = DependencyProperty.Register("X", typeof(double), typeof(TranslateTransform), null);
+        public static readonly DependencyProperty XProperty = new DependencyProperty("X", typeof(TranslateTransform));
         public double X { get; set; }
         public double Y { get; set; }
     }
@@ -24,8 +24,8 @@ namespace System.Windows.Media
 
     public class PlaneProjection : Projection
     {
-        public static readonly DependencyProperty RotationXProperty = DependencyProperty.Register("RotationX", typeof(double), typeof(PlaneProjection), null);
-        public static readonly DependencyProperty RotationYProperty = DependencyProperty.Register("RotationY", typeof(double), typeof(PlaneProjection), null);
+        public static readonly DependencyProperty RotationXProperty = new DependencyProperty("RotationX", typeof(PlaneProjection));
+        public static readonly DependencyProperty RotationYProperty = new DependencyProperty("RotationY", typeof(PlaneProjection));
         public double RotationX { get; set; }
         public double RotationY { get; set; }
         public double CenterOfRotationX { get; set; } = 0.5;
