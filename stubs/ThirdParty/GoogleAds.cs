@@ -8,8 +8,6 @@ namespace GoogleAds
 {
     public enum AdFormats { Banner }
 
-    public enum ErrorCode { NoFill }
-
     public class AdRequest
     {
         public bool ForceTesting { get; set; }
@@ -21,8 +19,6 @@ namespace GoogleAds
 
     public class AdErrorEventArgs : AdEventArgs
     {
-        public AdErrorEventArgs(ErrorCode errorCode) { ErrorCode = errorCode; }
-        public ErrorCode ErrorCode { get; private set; }
     }
 
     public class AdView : Control
@@ -47,7 +43,7 @@ namespace GoogleAds
                 }
                 else if (FailedToReceiveAd != null)
                 {
-                    FailedToReceiveAd(this, new AdErrorEventArgs(ErrorCode.NoFill));
+                    FailedToReceiveAd(this, new AdErrorEventArgs());
                 }
             });
         }

@@ -7,8 +7,6 @@ namespace Microsoft.Advertising
 {
     public class AdErrorEventArgs : EventArgs
     {
-        public AdErrorEventArgs(Exception error) { Error = error; }
-        public Exception Error { get; private set; }
     }
 }
 
@@ -21,7 +19,6 @@ namespace Microsoft.Advertising.Mobile.UI
 
         public AdControl(string applicationId, string adUnitId, bool isAutoRefreshEnabled)
         {
-            IsAutoRefreshEnabled = isAutoRefreshEnabled;
         }
 
         public string CountryOrRegion { get; set; }
@@ -60,7 +57,7 @@ namespace Microsoft.Advertising.Mobile.UI
                 }
                 else if (ErrorOccurred != null)
                 {
-                    ErrorOccurred(this, new Microsoft.Advertising.AdErrorEventArgs(new Exception("No ad available.")));
+                    ErrorOccurred(this, new Microsoft.Advertising.AdErrorEventArgs());
                 }
             });
         }

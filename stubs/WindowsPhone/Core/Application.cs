@@ -52,13 +52,10 @@ namespace System.Windows
             Phone.Hand("Application.Terminate");
         }
 
-        /// <summary>Gives an exception to the app's hook; false when the app did not handle it.</summary>
-        internal static bool RaiseUnhandled(Exception e)
+        /// <summary>Tells the app's hook of an unhandled exception.</summary>
+        internal static void RaiseUnhandled()
         {
-            if (Current == null || Current.UnhandledException == null) return false;
-            var args = new ApplicationUnhandledExceptionEventArgs(e);
-            Current.UnhandledException(Current, args);
-            return args.Handled;
+            if (Current != null && Current.UnhandledException != null) Current.UnhandledException(Current, new ApplicationUnhandledExceptionEventArgs());
         }
 
         public static void LoadComponent(object component, Uri resourceLocator)
@@ -92,9 +89,6 @@ namespace System.Windows
 
     public partial class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception e) { ExceptionObject = e; }
-        public Exception ExceptionObject { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public partial class SilverlightHost

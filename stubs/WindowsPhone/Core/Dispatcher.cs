@@ -69,9 +69,10 @@ namespace System.Windows.Threading
             {
                 a();
             }
-            catch (Exception e)
+            catch
             {
-                if (!Application.RaiseUnhandled(e)) throw;
+                Application.RaiseUnhandled();
+                throw;
             }
         }
     }

@@ -58,7 +58,6 @@ namespace System.Windows
 
     public partial class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
@@ -212,13 +211,13 @@ namespace System.Windows
 
         internal void OnLoaded()
         {
-            if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+            if (Loaded != null) Loaded(this, new RoutedEventArgs());
             if (LayoutUpdated != null) LayoutUpdated(this, EventArgs.Empty);
         }
 
         internal void OnUnloaded()
         {
-            if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+            if (Unloaded != null) Unloaded(this, new RoutedEventArgs());
         }
     }
 

@@ -105,7 +105,7 @@ namespace Microsoft.Phone.Controls
         internal void Rotate(PageOrientation orientation)
         {
             m_orientation = orientation;
-            if (OrientationChanged != null) OrientationChanged(this, new OrientationChangedEventArgs(orientation));
+            if (OrientationChanged != null) OrientationChanged(this, new OrientationChangedEventArgs());
         }
     }
 
@@ -115,8 +115,6 @@ namespace Microsoft.Phone.Controls
 
     public partial class OrientationChangedEventArgs : EventArgs
     {
-        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
-        public PageOrientation Orientation { get; private set; }
     }
 }
 
@@ -138,9 +136,8 @@ namespace System.Windows.Navigation
 
     public partial class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
+        public NavigationEventArgs(Uri uri) { Uri = uri; }
         public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
     }
 
     public partial class NavigatingCancelEventArgs : CancelEventArgs

@@ -24,9 +24,6 @@ namespace System.Windows
 {
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
     }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
@@ -61,7 +58,7 @@ namespace System.Windows.Controls
             end.Tick += (s, e) =>
             {
                 Stop();
-                if (MediaEnded != null) MediaEnded(this, new RoutedEventArgs { OriginalSource = this });
+                if (MediaEnded != null) MediaEnded(this, new RoutedEventArgs());
             };
         }
 
@@ -110,7 +107,7 @@ namespace System.Windows.Controls
                     }
                     opened = true;
                     NaturalDuration = new Duration(Phone.MediaLength);
-                    if (MediaOpened != null) MediaOpened(this, new RoutedEventArgs { OriginalSource = this });
+                    if (MediaOpened != null) MediaOpened(this, new RoutedEventArgs());
                     SetState(AutoPlay || playAsked ? MediaElementState.Playing : MediaElementState.Stopped);
                 });
             }
@@ -148,7 +145,7 @@ namespace System.Windows.Controls
             if (state == MediaElementState.Playing) PlayFrom();
             Dispatcher.BeginInvoke(() =>
             {
-                if (CurrentState == state && CurrentStateChanged != null) CurrentStateChanged(this, new RoutedEventArgs { OriginalSource = this });
+                if (CurrentState == state && CurrentStateChanged != null) CurrentStateChanged(this, new RoutedEventArgs());
             });
         }
     }
@@ -168,7 +165,7 @@ namespace System.Windows.Controls
             {
                 double old = this.value;
                 this.value = Math.Max(Minimum, Math.Min(Maximum, value));
-                if (old != this.value && ValueChanged != null) ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, this.value));
+                if (old != this.value && ValueChanged != null) ValueChanged(this, new RoutedPropertyChangedEventArgs<double>());
             }
         }
     }

@@ -86,7 +86,7 @@ namespace Microsoft.Phone.Controls
         {
             Dispatcher.BeginInvoke(() => Dispatcher.BeginInvoke(() =>
             {
-                if (LoadCompleted != null) LoadCompleted(this, new NavigationEventArgs(uri, NavigationMode.New));
+                if (LoadCompleted != null) LoadCompleted(this, new NavigationEventArgs(uri));
             }));
         }
     }
