@@ -64,19 +64,16 @@ namespace JalraLia.StandIn
             Sites = new HashSet<string>(File.ReadAllLines(Path.Combine(folder, "sites.txt")).Where(l => l.Length > 0));
         }
 
-        public int Port { get; private set; }
-
         public int Start(int port = 0)
         {
             m_listener = new TcpListener(IPAddress.Loopback, port);
             m_listener.Start();
-            Port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
             new Thread(() =>
             {
                 try { while (true) { TcpClient client = m_listener.AcceptTcpClient(); ThreadPool.QueueUserWorkItem(_ => Serve(client)); } }
                 catch (SocketException) { }
             }) { IsBackground = true }.Start();
-            return Port;
+            return ((IPEndPoint)m_listener.LocalEndpoint).Port;
         }
 
         public void Stop()
