@@ -144,6 +144,20 @@ public class JalraLiaTests : IDisposable
     }
 
     [Fact]
+    public void AdSizeSetsTheSizeAndRefreshIntervalKeepsItsMinimumAndOff()
+    {
+        var view = new IMAdView("site", IMAdView.JALRALIA_AD_UNIT_300X250);
+        Assert.Equal(new[] { 300.0, 250 }, new[] { view.Width, view.Height });
+        Assert.Throws<InvalidDataException>(() => view.AdSize = 0);
+
+        view.RefreshInterval = 30;
+        view.RefreshInterval = 19;
+        Assert.Equal(30, view.RefreshInterval);
+        view.RefreshInterval = -7;
+        Assert.Equal(IMAdView.REFRESH_INTERVAL_OFF, view.RefreshInterval);
+    }
+
+    [Fact]
     public void TargetingFieldsAndRefTagReachThePostBody()
     {
         var view = Banner(m_server.Sites.First());
