@@ -107,10 +107,15 @@ public class JalraLiaMraidTests : RichMediaAdTests
         Assert.EndsWith("screenPositionChange {\"height\":50,\"width\":320,\"x\":0,\"y\":0}; stateChange \"default\"", Heard(container));
         Eval(container, "mraid.expand('http://shop.example/more'); mraid.expand()");
         Assert.Equal(new[] { "show", "dismiss", "show" }, screens);
+        Phone.Back();
+        Eval(container, "mraid.expand()");
+        Eval(container, "mraid.close()");
+        Assert.EndsWith("stateChange \"expanded\"; screenPositionChange {\"height\":50,\"width\":320,\"x\":0,\"y\":0}; stateChange \"default\"", Heard(container));
+        Assert.Equal(new[] { "show", "dismiss", "show", "dismiss", "show", "dismiss" }, screens);
 
         Eval(container, "mraid.open('http://shop.example/sale'); mraid.asyncPing('http://track.example/ping'); mraid.sendMail('ads@shop.example', 'Hi', 'More'); " +
             "mraid.makeCall('5550100'); mraid.openExternal('http://shop.example/'); mraid.sendSMS('5550100', 'Hi')");
-        Assert.Equal(new[] { "show", "dismiss", "show", "show", "leave", "leave", "leave", "leave" }, screens);
+        Assert.Equal(new[] { "show", "dismiss", "show", "dismiss", "show", "dismiss", "show", "leave", "leave", "leave", "leave" }, screens);
         Assert.Equal(new[] { "EmailComposeTask: ads@shop.example: Hi: More", "PhoneCallTask: 5550100", "WebBrowserTask: http://shop.example/",
             "SmsComposeTask: 5550100: Hi" }, Phone.Handed);
         JalraLiaTests.RunUntil(() => m_server.Requests.Count == 2);

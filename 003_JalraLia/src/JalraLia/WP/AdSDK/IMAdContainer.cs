@@ -405,6 +405,7 @@ namespace JalraLia.WP.AdSDK
             expandablePopUp = null;
             adContainerExpandWithURL = null;
             CurrentAdState = AdState.Default;
+            IsAdRefreshOrExpandHappening = false;
 
             if (OnDismissFullAdScreen != null)
                 OnDismissFullAdScreen();
