@@ -91,11 +91,14 @@ namespace System.Windows.Threading
         public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 
+        /// <summary>The time between ticks; a zero interval ticks on the next millisecond of the clock.</summary>
+        private TimeSpan Period { get { return Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1); } }
+
         public void Start()
         {
             var dispatcher = Dispatcher.Current;
             IsEnabled = true;
-            Due = dispatcher.Now + (Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1));
+            Due = dispatcher.Now + Period;
             Order = Interlocked.Increment(ref s_order);
             if (!dispatcher.Timers.Contains(this)) dispatcher.Timers.Add(this);
         }
@@ -108,7 +111,7 @@ namespace System.Windows.Threading
 
         internal void Fire()
         {
-            Due = Dispatcher.Current.Now + (Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1));
+            Due = Dispatcher.Current.Now + Period;
             if (Tick != null) Tick(this, EventArgs.Empty);
         }
     }

@@ -179,10 +179,9 @@ namespace System.Windows
         private double Actual(double own, Func<FrameworkElement, double> parentSize, double screen)
         {
             if (!double.IsNaN(own)) return own;
+            if (TreeParent is Popup || (Application.Current != null && ReferenceEquals(this, Application.Current.RootVisual))) return screen;
             var parent = TreeParent as FrameworkElement;
-            if (parent != null && !(parent is Popup)) return parentSize(parent);
-            if (parent is Popup || (Application.Current != null && ReferenceEquals(this, Application.Current.RootVisual))) return screen;
-            return 0;
+            return parent != null ? parentSize(parent) : 0;
         }
 
         public object FindName(string name)

@@ -63,8 +63,8 @@ namespace Microsoft.Phone.Controls
         {
             var page = Content as PhoneApplicationPage;
             if (page == null || page.Source == null) return;
-            NavigationService.RaiseNavigating(new NavigatingCancelEventArgs(new Uri("app://external/"), NavigationMode.New));
-            Dispatcher.BeginInvoke(() => NavigationService.RaiseNavigating(new NavigatingCancelEventArgs(page.Source, NavigationMode.Back)));
+            Leave(new Uri("app://external/"), NavigationMode.New);
+            Dispatcher.BeginInvoke(() => Leave(page.Source, NavigationMode.Back));
         }
 
         private bool Leave(Uri target, NavigationMode mode)
@@ -85,11 +85,10 @@ namespace Microsoft.Phone.Controls
     public partial class PhoneApplicationPage : UserControl
     {
         internal Uri Source;
-        private PageOrientation m_orientation = PageOrientation.PortraitUp;
 
         public NavigationService NavigationService { get; internal set; }
         public SupportedPageOrientation SupportedOrientations { get; set; }
-        public PageOrientation Orientation { get { return m_orientation; } set { m_orientation = value; } }
+        public PageOrientation Orientation { get; set; } = PageOrientation.PortraitUp;
 
         public event EventHandler<CancelEventArgs> BackKeyPress;
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
@@ -104,7 +103,7 @@ namespace Microsoft.Phone.Controls
         /// <summary>The phone turns: the page takes the new orientation and raises OrientationChanged.</summary>
         internal void Rotate(PageOrientation orientation)
         {
-            m_orientation = orientation;
+            Orientation = orientation;
             if (OrientationChanged != null) OrientationChanged(this, new OrientationChangedEventArgs());
         }
     }

@@ -13,7 +13,9 @@ namespace WindowsPhone.StandIn
     {
         public static readonly List<string> Handed = new List<string>();
         public static readonly Queue<int?> DialogAnswers = new Queue<int?>();
-        public static string AppDataFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "AppData");
+        private static readonly string DefaultAppDataFolder = Path.Combine(AppContext.BaseDirectory, "AppData");
+
+        public static string AppDataFolder { get; set; } = DefaultAppDataFolder;
 
         public static TimeSpan Now { get { return Dispatcher.Current.Now; } }
 
@@ -23,7 +25,7 @@ namespace WindowsPhone.StandIn
             Application.ResetCurrent();
             lock (Handed) Handed.Clear();
             DialogAnswers.Clear();
-            AppDataFolder = appDataFolder ?? Path.Combine(AppContext.BaseDirectory, "AppData");
+            AppDataFolder = appDataFolder ?? DefaultAppDataFolder;
             Directory.CreateDirectory(AppDataFolder);
             foreach (var reset in Resets) reset();
         }
@@ -39,7 +41,6 @@ namespace WindowsPhone.StandIn
         public static void Hand(string line)
         {
             lock (Handed) Handed.Add(line);
-            Console.Out.Flush();
         }
     }
 }

@@ -56,13 +56,12 @@ namespace System.Windows
                 if (attribute.IsNamespaceDeclaration) continue;
                 string ns = attribute.Name.NamespaceName;
                 string name = attribute.Name.LocalName;
-                if (ns == XamlNs)
+                if (name == "Name" && (ns == XamlNs || ns == ""))
                 {
-                    if (name == "Name") Register(target, attribute.Value, scope);
+                    Register(target, attribute.Value, scope);
                     continue;
                 }
-                if (ns != "") continue; // designer (d:) and compatibility (mc:) attributes
-                if (name == "Name") Register(target, attribute.Value, scope);
+                if (ns != "") continue; // x:Class and the designer (d:) and compatibility (mc:) attributes
                 int dot = name.IndexOf('.');
                 if (dot > 0)
                 {
@@ -81,7 +80,6 @@ namespace System.Windows
                 property.SetValue(target, Convert(attribute.Value, property.PropertyType));
             }
 
-            var content = new List<object>();
             foreach (var child in element.Elements())
             {
                 string local = child.Name.LocalName;
@@ -103,11 +101,10 @@ namespace System.Windows
                         property.SetValue(target, items.FirstOrDefault());
                     continue;
                 }
-                content.Add(Create(child, component, scope));
+                AddContent(target, Create(child, component, scope));
             }
-            if (content.Count == 0 && !element.HasElements && element.Value.Trim().Length > 0 && target is TextBlock)
+            if (!element.HasElements && element.Value.Trim().Length > 0 && target is TextBlock)
                 ((TextBlock)target).Text = element.Value.Trim();
-            foreach (var item in content) AddContent(target, item);
         }
 
         private static void AddContent(object target, object item)

@@ -11,6 +11,13 @@ namespace WindowsPhone.StandIn
     {
         private static GeoCoordinate location;
 
+        /// <summary>A new run of the phone: no position, and the last run's watchers are gone.</summary>
+        internal static void ForgetLocation()
+        {
+            location = null;
+            GeoCoordinateWatcher.Started.Clear();
+        }
+
         /// <summary>The phone's position; started watchers report each one set.</summary>
         public static GeoCoordinate Location
         {
@@ -60,7 +67,7 @@ namespace System.Device.Location
     {
         internal static readonly List<GeoCoordinateWatcher> Started = new List<GeoCoordinateWatcher>();
 
-        static GeoCoordinateWatcher() { WindowsPhone.StandIn.Phone.Resets.Add(() => WindowsPhone.StandIn.Phone.Location = null); }
+        static GeoCoordinateWatcher() { WindowsPhone.StandIn.Phone.Resets.Add(WindowsPhone.StandIn.Phone.ForgetLocation); }
 
         public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
 

@@ -12,8 +12,10 @@ namespace WindowsPhone.StandIn
 {
     public static partial class Phone
     {
+        internal static readonly TimeSpan DefaultMediaLength = TimeSpan.FromSeconds(30);
+
         /// <summary>The length of each media source the phone opens.</summary>
-        public static TimeSpan MediaLength { get; set; } = TimeSpan.FromSeconds(30);
+        public static TimeSpan MediaLength { get; set; } = DefaultMediaLength;
 
         /// <summary>Media sources (by address) that fail to open, with the error text the player reports.</summary>
         public static readonly Dictionary<string, string> MediaFailures = new Dictionary<string, string>();
@@ -50,7 +52,7 @@ namespace System.Windows.Controls
 
         static MediaElement()
         {
-            Phone.Resets.Add(() => { Phone.MediaLength = TimeSpan.FromSeconds(30); Phone.MediaFailures.Clear(); });
+            Phone.Resets.Add(() => { Phone.MediaLength = Phone.DefaultMediaLength; Phone.MediaFailures.Clear(); });
         }
 
         public MediaElement()
