@@ -13,15 +13,12 @@ using Xunit;
 public class JalraLiaClickTests : IDisposable
 {
     private readonly AdServer m_server = new AdServer();
-    private readonly PhoneApplicationFrame m_frame = new PhoneApplicationFrame();
+    private readonly PhoneApplicationFrame m_frame;
     private readonly List<string> m_events = new List<string>();
 
     public JalraLiaClickTests()
     {
-        Phone.Reset();
-        JalraLiaTests.Proxy(m_server.Start());
-        new App().RootVisual = m_frame;
-        m_frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
+        m_frame = (PhoneApplicationFrame)JalraLiaTests.OpenAdPage(m_server).Parent;
     }
 
     public void Dispose() { m_server.Stop(); }

@@ -21,16 +21,11 @@ public abstract class RichMediaAdTests : IDisposable
 
     protected RichMediaAdTests(string events)
     {
-        Phone.Reset();
-        JalraLiaTests.Proxy(m_server.Start());
+        m_page = JalraLiaTests.OpenAdPage(m_server);
         m_server.Ads.Clear();
         m_server.Ads.Add(new AdServer.Ad { Type = "rm", ActionName = "web", Target = "http://shop.example/", Markup =
             "<script src='mraid.js'></script><script>var heard = []; ('" + events + "').split(' ').forEach(function (e) { mraid.addEventListener(e, " +
             "function () { heard.push(e + ' ' + Array.prototype.map.call(arguments, function (a) { return JSON.stringify(a); }).join()); }); });</script>" });
-        var frame = new PhoneApplicationFrame();
-        new App().RootVisual = frame;
-        frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
-        m_page = (AdPage)frame.Content;
     }
 
     public void Dispose()

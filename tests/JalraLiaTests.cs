@@ -29,12 +29,18 @@ public class JalraLiaTests : IDisposable
 
     public JalraLiaTests()
     {
+        m_page = OpenAdPage(m_server);
+    }
+
+    /// <summary>A fresh phone whose app shows the ad page, with the SDK's URLs pointed at the started ad server.</summary>
+    internal static AdPage OpenAdPage(AdServer server)
+    {
         Phone.Reset();
-        Proxy(m_server.Start());
+        Proxy(server.Start());
         var frame = new PhoneApplicationFrame();
         new App().RootVisual = frame;
         frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
-        m_page = (AdPage)frame.Content;
+        return (AdPage)frame.Content;
     }
 
     public void Dispose() { m_server.Stop(); }
@@ -53,7 +59,7 @@ public class JalraLiaTests : IDisposable
         };
     }
 
-    internal static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
+    private static void Proxy(int port) { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port); }
 
     /// <summary>Runs the dispatcher a second at a time, so replies from the network get in, until done.</summary>
     internal static void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Phone.Run(TimeSpan.FromSeconds(1)); }
