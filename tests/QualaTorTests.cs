@@ -39,13 +39,15 @@ public class QualaTorTests : IDisposable
         m_view.Start();
         m_view.Start();
         Phone.Run(TimeSpan.FromSeconds(1));
-        Assert.Equal(new[] { "AdControl.Resume", "AdControl.Suspend", "SomaAdViewer.StartAds", "SomaAdViewer.StopAds",
-            "InneractiveAd: ad request", "GoogleAds.AdView.LoadAd" }, Phone.Handed);
+        Assert.Equal(new[] { "AdControl.Resume", "AdControl.Refresh", "AdControl.Suspend", "SomaAdViewer.StartAds",
+            "SomaAdViewer.StopAds", "InneractiveAd: ad request", "GoogleAds.AdView.LoadAd" }, Phone.Handed);
 
         Phone.Run(TimeSpan.FromSeconds(28));
         Assert.Equal(1, Count("AdControl.Resume"));
         Phone.Run(TimeSpan.FromSeconds(2));
         Assert.Equal(2, Count("AdControl.Resume"));
+        // Back on the first network with no ad yet, it asks again, so its failure moves the rotation on.
+        Assert.Equal(2, Count("SomaAdViewer.StartAds"));
 
         m_view.Stop();
         Phone.Run(TimeSpan.FromSeconds(120));
@@ -60,7 +62,7 @@ public class QualaTorTests : IDisposable
         m_view.Start();
         Phone.Run(TimeSpan.FromSeconds(1));
         var microsoft = m_layoutRoot.Children.OfType<Microsoft.Advertising.Mobile.UI.AdControl>().Single();
-        microsoft.Resume();
+        microsoft.Refresh();
         Phone.Run(TimeSpan.FromSeconds(1));
         Assert.Equal(0, Count("SomaAdViewer.StopAds"));
         Assert.Contains(m_layoutRoot.Children, c => c is SOMAWP8.SomaAdViewer);
@@ -75,14 +77,14 @@ public class QualaTorTests : IDisposable
         m_view.Start();
         Assert.Equal(Visibility.Visible, control.Visibility);
         Phone.Run(TimeSpan.FromSeconds(59));
-        Assert.Equal(0, Count("AdControl.Refresh"));
+        Assert.Equal(1, Count("AdControl.Refresh"));
         Phone.Run(TimeSpan.FromSeconds(62));
-        Assert.Equal(2, Count("AdControl.Refresh"));
+        Assert.Equal(3, Count("AdControl.Refresh"));
         m_view.Stop();
         Assert.Equal(Visibility.Collapsed, control.Visibility);
         Assert.Equal(1, Count("AdControl.Suspend"));
         Phone.Run(TimeSpan.FromSeconds(120));
-        Assert.Equal(2, Count("AdControl.Refresh"));
+        Assert.Equal(3, Count("AdControl.Refresh"));
     }
 
     [Fact]

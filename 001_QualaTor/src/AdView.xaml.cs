@@ -105,14 +105,13 @@ namespace QualaTor
 
     private void AdRequestFailed(IAdNetwork network)
     {
-      // Failures from a network that is no longer current are dropped, so a late event cannot skip
-      // past the active network.
-      if (ReferenceEquals(network, CurrentNetwork))
+      // Switching is deferred to the dispatcher so the failing network is not stopped from
+      // inside its own event handler. Failures from a network that is no longer current when the
+      // switch runs are dropped, so a late or repeated event cannot skip past the active network.
+      Dispatcher.BeginInvoke(() =>
       {
-        // Switching is deferred to the dispatcher so the failing network is not stopped from
-        // inside its own event handler.
-        Dispatcher.BeginInvoke((Action) SwitchNetwork);
-      }
+        if (ReferenceEquals(network, CurrentNetwork)) SwitchNetwork();
+      });
     }
 
     private void RestartTimerTick(object sender, EventArgs e)

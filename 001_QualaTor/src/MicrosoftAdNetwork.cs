@@ -50,8 +50,9 @@ namespace QualaTor
             m_control.Visibility = Visibility.Visible;
             m_control.Resume();
 
-            // Before the first ad arrives, AdRefreshed starts the timer instead.
+            // Before the first ad arrives, a request is made here and AdRefreshed starts the timer.
             if (m_hasAd) m_refreshTimer.Start();
+            else m_control.Refresh();
         }
 
         public void Stop()

@@ -1,4 +1,5 @@
-// Stand-in for the Microsoft Advertising SDK's ad control. No ad service is reachable here: each ad request is
+// Stand-in for the Microsoft Advertising SDK's ad control, its automatic refresh off: Refresh requests an ad, Resume
+// and Suspend only let the answers through or hold them. No ad service is reachable here: each ad request is
 // answered on the dispatcher with ErrorOccurred, unless a test sets DeliverAds, when AdRefreshed reports an ad.
 using System;
 using System.Windows.Controls;
@@ -31,7 +32,6 @@ namespace Microsoft.Advertising.Mobile.UI
         {
             m_suspended = false;
             WindowsPhone.StandIn.Phone.Hand("AdControl.Resume");
-            Request();
         }
 
         public void Suspend()
