@@ -118,6 +118,7 @@ public class JalraLiaTests : IDisposable
             new[] { "mk-siteid", "mk-ad-slot", "d-device-screen-size", "d-orientation", "u-appbid" }.Select(key => request.Form[key]));
         Assert.Equal(0, Convert.FromBase64String(request.Form["u-id-map"]).Length % 64);
         Assert.Equal("function", Eval(Shown(view), "typeof tap"));
+        Assert.Equal("[1,true,{\"a\":{\"b\":2}},\"x\"]", Eval(Shown(view), "JSON.stringify([1, true, {a: {b: 2}}, 'x'])"));
 
         Phone.Run(TimeSpan.FromSeconds(60));
         RunUntil(() => shown.Count == 2);

@@ -179,8 +179,8 @@ namespace JalraLia.WP.AdSDK
                 /// Script that defines window.JSON with a stringify function, injected into ad
                 /// pages as a single-line script.
                 /// </summary>
-                public const string JSONStringify = "(function(){var a=window.JSON={};a.stringify=function(c){var e=\"\";var b=c.length;" +
-                    "var d;if(typeof b==\"undefined\"){return a.stringifyArg(c)}for(d=0;d<c.length;d++){if(d>0){e=e+\",\"}e=e+a.stringifyArg(c[d])}e=e+\"]\";return e};a.stringifyArg=function(b){var f,e,h,d,g,c;e=typeof b;f=\"\";if((e==\"number\")||(e==\"boolean\")){f=f+args}else{if(b instanceof Array){f=f+\"[\"+b+\"]\"}else{if(b instanceof Object){h=true;f=f+\"{\";for(d in b){if(b[d]!==null){if(!h){f=f+\",\"}f=f+'\"'+d+'\":';g=typeof b[d];if((g==\"number\")||(g==\"boolean\")){f=f+b[d]}else{if((typeof b[d])==\"function\"){f=f+'\"\"'}else{if(b[d] instanceof Object){f=f+this.stringify(args[i][d])}else{f=f+'\"'+b[d]+'\"'}}}h=false}}f=f+\"}\"}else{c=b.replace(/\\\\/g,\"\\\\\\\\\");c=c.replace(/\"/g,'\\\\\"');f=f+'\"'+c+'\"'}}}return f}})();";
+                public const string JSONStringify = "(function(){var a=window.JSON={};a.stringify=function(c){var e=\"[\";var b=c.length;" +
+                    "var d;if(typeof b==\"undefined\"){return a.stringifyArg(c)}for(d=0;d<c.length;d++){if(d>0){e=e+\",\"}e=e+a.stringifyArg(c[d])}e=e+\"]\";return e};a.stringifyArg=function(b){var f,e,h,d,g,c;e=typeof b;f=\"\";if((e==\"number\")||(e==\"boolean\")){f=f+b}else{if(b instanceof Array){f=f+\"[\"+b+\"]\"}else{if(b instanceof Object){h=true;f=f+\"{\";for(d in b){if(b[d]!==null){if(!h){f=f+\",\"}f=f+'\"'+d+'\":';g=typeof b[d];if((g==\"number\")||(g==\"boolean\")){f=f+b[d]}else{if((typeof b[d])==\"function\"){f=f+'\"\"'}else{if(b[d] instanceof Object){f=f+this.stringify(b[d])}else{f=f+'\"'+b[d]+'\"'}}}h=false}}f=f+\"}\"}else{c=b.replace(/\\\\/g,\"\\\\\\\\\");c=c.replace(/\"/g,'\\\\\"');f=f+'\"'+c+'\"'}}}return f}})();";
 
                 /// <summary>
                 /// The style templates are filled by replacing the placeholder tokens below and are

@@ -282,7 +282,7 @@ namespace JalraLia.WP.AdSDK
                 }
                 else
                 {
-                    adData = @"<!DOCTYPE html><html><head><style>@media all and (orientation:portrait) {@-ms-viewport{width:" + width + "px; height:" + height + "px;}}@media all and (orientation:landscape) {@-ms-viewport{width:" + portraitScrollingWidth + "px;+ height:" + height + "px;}}</style> $rm$</head><body style=\"margin:0px;\">" + cdata + "</body></html>";
+                    adData = @"<!DOCTYPE html><html><head><style>@media all and (orientation:portrait) {@-ms-viewport{width:" + width + "px; height:" + height + "px;}}@media all and (orientation:landscape) {@-ms-viewport{width:" + portraitScrollingWidth + "px; height:" + height + "px;}}</style> $rm$</head><body style=\"margin:0px;\">" + cdata + "</body></html>";
                 }
 
             }
