@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.Security;
 using System.Numerics;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -239,6 +240,24 @@ public class JalraLiaTests : IDisposable
         var request = m_server.Requests.Last();
         Assert.Equal("https://adserver.example/showad.asm " + interstitial.AppId + " 14 int",
             request.Url + " " + request.Headers["x-tordelor-siteid"] + " " + request.Form["mk-ad-slot"] + " " + request.Form["adtype"]);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private WeakReference UsedInterstitial()
+    {
+        var interstitial = new IMAdInterstitial(m_server.Sites.First());
+        interstitial.LoadNewAd();
+        RunUntil(() => interstitial.State == States.READY);
+        return new WeakReference(interstitial);
+    }
+
+    [Fact]
+    public void AnInterstitialNoLongerReferencedIsCollected()
+    {
+        TrustStandInCa();
+        var interstitial = UsedInterstitial();
+        for (int i = 0; i < 2; i++) { GC.Collect(); GC.WaitForPendingFinalizers(); }
+        Assert.False(interstitial.IsAlive);
     }
 
     private static BigInteger Big(byte[] bytes) { return new BigInteger(bytes, true, true); }

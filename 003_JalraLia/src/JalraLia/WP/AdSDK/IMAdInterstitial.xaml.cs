@@ -110,7 +110,6 @@ namespace JalraLia.WP.AdSDK
         {
             Loaded += IMAdInterstitial_Loaded;
             Unloaded += IMAdInterstitial_Unloaded;
-            Helper.OnGenericError += new AdRequestErrorHandler(Helper_OnGenericError);
             
             // In the designer no ad container is created, so no request or rendering code runs at
             // design time.
@@ -169,7 +168,7 @@ namespace JalraLia.WP.AdSDK
         /// <param name="e"></param>
         void Helper_OnGenericError(object sender, IMAdViewErrorEventArgs e)
         {
-            RaiseErrorEvent(e.ErrorCode, e.ErrorDescription);
+            DisplayError(e.ErrorCode, e.ErrorDescription);
         }
 
         /// <summary>
@@ -226,8 +225,8 @@ namespace JalraLia.WP.AdSDK
                     }
                     else
                     {
-                        // Only these ad types are rendered; any other type leaves the state at
-                        // LOADING and raises neither loaded nor failed.
+                        // ParseAdResponse lets through only these four ad types; any other
+                        // arrives as NO_FILL above.
                         switch (this.adData.AdType.ToLower())
                         {
                             case "text":
@@ -469,9 +468,13 @@ namespace JalraLia.WP.AdSDK
                     currentInterstitialAdState = States.LOADING;
                     this.CurrentAdState = AdState.Loading;
                     
-                    // If the capability check fails, the state stays LOADING and no request is
-                    // sent.
-                    if (Helper.CapabilityCheck())
+                    // A failed capability check reaches only this instance, as a failure that
+                    // returns the state to INIT; no request is sent. The static event holds the
+                    // handler just for the check, so it keeps no discarded instance alive.
+                    Helper.OnGenericError += new AdRequestErrorHandler(Helper_OnGenericError);
+                    bool isCapable = Helper.CapabilityCheck();
+                    Helper.OnGenericError -= new AdRequestErrorHandler(Helper_OnGenericError);
+                    if (isCapable)
                     {
                         LoadAd();
                     }
@@ -695,8 +698,8 @@ namespace JalraLia.WP.AdSDK
 
         #region Destructor
         /// <summary>
-        /// The finalizer removes the generic-error subscription and detaches the device helper
-        /// attached in the constructor.
+        /// The finalizer detaches the device helper attached in the constructor. The generic-error
+        /// handler is subscribed only during LoadNewAd's capability check, so none is left here.
         /// </summary>
         ~IMAdInterstitial()
         {
