@@ -160,6 +160,14 @@ public class JalraLiaClickTests : IDisposable
         Phone.Back();
         Assert.Equal("loaded", Next(60));
         Assert.Equal(2, m_server.Requests.Count);
+
+        // An ad that arrives while the page is left is not shown, and the refresh loads again on return.
+        view.LoadNewAd();
+        m_frame.Navigate(new Uri("/JalraLiaPage.xaml", UriKind.Relative));
+        Phone.Run(TimeSpan.FromSeconds(120));
+        Phone.Back();
+        Assert.Equal("loaded", Next(60));
+        Assert.Equal(new[] { "loaded", "leave", "loaded", "loaded" }, m_events);
     }
 
     [Fact]

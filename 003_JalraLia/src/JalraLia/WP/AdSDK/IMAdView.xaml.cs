@@ -435,6 +435,7 @@ namespace JalraLia.WP.AdSDK
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
                 this.Background = new SolidColorBrush(Color.FromArgb(1, 0, 0, 0));
+                Helper.AssociateGenericError(new AdRequestErrorHandler(Helper_OnGenericError));
                 onCurrentPage = true;
                 page = Helper.GetCurrentPage();
 
@@ -453,6 +454,8 @@ namespace JalraLia.WP.AdSDK
         /// </summary>
         private void IMAdView_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The static event would keep this view alive; Loaded associates it again.
+            Helper.OnGenericError -= Helper_OnGenericError;
             StopAdRefreshTimer();
             StopAdRenderTimer();
         }
@@ -638,6 +641,16 @@ namespace JalraLia.WP.AdSDK
                     page = Helper.GetCurrentPage();
                 }
 
+                if (!onCurrentPage)
+                {
+                    // Off its page the ad is not rendered, so the request ends here, as when an
+                    // ad renders: the refresh starts again when the view is loaded on return.
+                    adRequestInProgress = false;
+                    isDynamicallyLoaded = false;
+                    if (currentIMAdContainer != null)
+                        currentIMAdContainer.IsAdRefreshOrExpandHappening = false;
+                }
+
                 if (firstBrowserVisible)
                 {
                     if (onCurrentPage)
@@ -758,7 +771,7 @@ namespace JalraLia.WP.AdSDK
                                 searchString = tapXY.SearchValue;
                                 url =
                                     string.Format("{0}?u-searchedQuery={1}", adData.AdURL,
-                                                  searchString);
+                                                  Uri.EscapeDataString(searchString));
                             }
                             else
                             {
