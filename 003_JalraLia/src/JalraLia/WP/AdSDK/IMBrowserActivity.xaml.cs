@@ -46,8 +46,8 @@ namespace JalraLia.WP.AdSDK
         internal IMAdContainer imAdContainer;
         PhoneApplicationPage page = null;
         internal bool InitialSystemTrayVisibility = false;
-        WriteableBitmap historyForwardActive = null;
-        WriteableBitmap historyForwardInActive = null;
+        BitmapImage historyForwardActive = null;
+        BitmapImage historyForwardInActive = null;
 
         bool wasApplicationBarVisible = false;
 
@@ -103,14 +103,14 @@ namespace JalraLia.WP.AdSDK
 
             this.GridIconContainer.Background = new ImageBrush()
             {
-                ImageSource = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/bkgrnd.png", UriKind.Relative)).Stream),
+                ImageSource = new BitmapImage(new Uri(@"/ElroFen;component/Images/bkgrnd.png", UriKind.Relative)),
             };
-            ImageCloseAd.Source = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/close_icon.png", UriKind.Relative)).Stream);
-            ImageRefreshAd.Source = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/refresh.png", UriKind.Relative)).Stream);
+            ImageCloseAd.Source = new BitmapImage(new Uri(@"/ElroFen;component/Images/close_icon.png", UriKind.Relative));
+            ImageRefreshAd.Source = new BitmapImage(new Uri(@"/ElroFen;component/Images/refresh.png", UriKind.Relative));
 
-            ImageNavigateBack.Source = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/previous_arrow_active.png", UriKind.Relative)).Stream);
-            historyForwardActive = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/next_arrow_active.png", UriKind.Relative)).Stream);
-            historyForwardInActive = PictureDecoder.DecodeJpeg(System.Windows.Application.GetResourceStream(new Uri(@"/ElroFen;component/Images/next_arrow_inactive.png", UriKind.Relative)).Stream);
+            ImageNavigateBack.Source = new BitmapImage(new Uri(@"/ElroFen;component/Images/previous_arrow_active.png", UriKind.Relative));
+            historyForwardActive = new BitmapImage(new Uri(@"/ElroFen;component/Images/next_arrow_active.png", UriKind.Relative));
+            historyForwardInActive = new BitmapImage(new Uri(@"/ElroFen;component/Images/next_arrow_inactive.png", UriKind.Relative));
             ImageNavigateForward.Source = historyForwardInActive;
 
 

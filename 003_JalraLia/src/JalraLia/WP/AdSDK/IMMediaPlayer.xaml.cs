@@ -204,13 +204,13 @@ namespace JalraLia.WP.AdSDK
         }
         /// <summary>
         /// Loads "&lt;state&gt;_light.png" from the ElroFen resources. The name must match an
-        /// embedded image, or the stream lookup fails. The images are decoded with DecodeJpeg.
+        /// embedded image, or no icon shows.
         /// </summary>
         private void UpdateControlIcon(string state)
         {
             string imagePath = string.Format("/ElroFen;component/images/{0}_light.png", state);
             System.Threading.Thread.Sleep(10);
-            this.btnMediaControl.Source = PictureDecoder.DecodeJpeg(Application.GetResourceStream(new Uri(imagePath, UriKind.Relative)).Stream);
+            this.btnMediaControl.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(imagePath, UriKind.Relative));
         }
         private void StopMediaTracker()
         {
