@@ -140,6 +140,16 @@ public class JalraLiaMediaTests : RichMediaAdTests
         Phone.Back();
         Assert.IsType<IMAdView>(((FrameworkElement)container.Parent).Parent);
 
+        // Expanded with a URL, the ad's player sits in the new container's own grid, and the ad's close takes it away.
+        Heard(container, "mraid.expand('http://shop.example/more')");
+        var child = (IMAdContainer)typeof(IMAdContainer).GetField("adContainerExpandWithURL", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(container);
+        JalraLiaTests.Eval(child, "mraid.playVideo('http://media.example/clip.mp4', {id: 'clip'})");
+        Phone.Run(TimeSpan.FromSeconds(1));
+        Assert.Single(child.Children.OfType<StackPanel>());
+        JalraLiaTests.Eval(child, "mraid.close()");
+        Phone.Run(TimeSpan.FromSeconds(1));
+        Assert.Empty(child.Children.OfType<StackPanel>());
+
         JalraLiaTests.TrustStandInCa();
         var interstitial = new IMAdInterstitial(m_server.Sites.First());
         interstitial.LoadNewAd();

@@ -347,9 +347,9 @@ namespace JalraLia.WP.AdSDK
 			{
 				imMediaPlayer.Stop();
 				MP.Children.Remove(imMediaPlayer);
-				// Both expand types detach the panel from the popup grid; every other type
-				// detaches it from this grid.
-				if (RichMediaAdType == RMAdType.EXPAND || RichMediaAdType == RMAdType.EXPAND_WITH_URL)
+				// The panel is detached from the grid AddMediaControl put it in: the popup grid for
+				// an expandable ad, this grid for every other type.
+				if (RichMediaAdType == RMAdType.EXPAND)
 				{
                     expandablePopUp.GridContainer.Children.Remove(MP);
 				}
@@ -480,12 +480,16 @@ namespace JalraLia.WP.AdSDK
 				imMediaPlayer.Resize();
 			}
 
-			expandablePopUp.GridContainer.Height = this.Height;
-			expandablePopUp.GridContainer.Width = this.Width;
+			// Only an expandable ad's player sits in the popup grid (see AddMediaControl).
+			if (RichMediaAdType == RMAdType.EXPAND)
+			{
+				expandablePopUp.GridContainer.Height = this.Height;
+				expandablePopUp.GridContainer.Width = this.Width;
+			}
 
 			// The saved portrait coordinates are restored only in portrait. Other orientations
 			// keep the grid where it is.
-			if (ExpandProperties.orientation.ToLower().Equals("portrait") || !ExpandProperties.lockOrientation)
+			if (RichMediaAdType == RMAdType.EXPAND && (ExpandProperties.orientation.ToLower().Equals("portrait") || !ExpandProperties.lockOrientation))
 			{
 				if ((Helper.GetScreenSize().currentOrientation == PageOrientation.PortraitUp) || (Helper.GetScreenSize().currentOrientation == PageOrientation.None))
 				{
