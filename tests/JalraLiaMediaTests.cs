@@ -55,6 +55,8 @@ public class JalraLiaMediaTests : RichMediaAdTests
             Heard(container, "mraid.playAudio('', {id: 'song'}); mraid.seekAudio('song', 0)", 3));
         Phone.MediaFailures["http://media.example/gone.mp3"] = "3100 network error";
         Assert.Equal("mediaError \"gone\",2", Heard(container, "mraid.playAudio('http://media.example/gone.mp3', {id: 'gone'})"));
+        Heard(container, "mraid.playAudio('http://media.example/tune.mp3', {id: 'Tune'})");
+        Assert.Equal("mediaTracking \"pause\",\"Tune\"", Heard(container, "mraid.pauseAudio('Tune')", 1));
 
         Assert.Equal("videoVolumeChange \"clip\",0.9; videoVolumeChange \"clip\",0.3; mediaTracking \"play\",\"clip\"",
             Heard(container, "mraid.playVideo('http://media.example/clip.mp4', {id: 'clip', audio: 'muted', width: 200, height: 100, top: 5, left: 7}); " +

@@ -144,10 +144,9 @@ namespace JalraLia.WP.AdSDK
 
         private void OnMediaTrack(object sender, object e)
         {
-            // This loops over the collection but only reads the single shared player, so with N
-            // registered ids each tick raises N identical time updates for the current media.
+            // One time update a tick for the single shared player, once any media is registered.
             // Duration and current time are whole seconds, truncated.
-            foreach (KeyValuePair<string, IMMediaElement> media in MediaCollection)
+            if (MediaCollection.Count > 0)
             {
                 if (MediaPlayer.CurrentState == MediaElementState.Playing)
                 {
@@ -295,9 +294,8 @@ namespace JalraLia.WP.AdSDK
                 throw new Exception("Invalid Media Id");
             }
 
-            // The id must match the lowercased player Name. An id registered with upper-case
-            // letters never matches here, and the call only logs an error.
-            if (MediaPlayer.CurrentState == MediaElementState.Playing && MediaPlayer.CanPause && MediaPlayer.Name.ToLower().Equals(id))
+            // The id must match the player Name, as registered; any other id only logs an error.
+            if (MediaPlayer.CurrentState == MediaElementState.Playing && MediaPlayer.CanPause && MediaPlayer.Name.Equals(id))
             {
                 MediaPlayer.Pause();
                 // IsPaused marks a pause the user asked for, so PlayPausedAudio will not resume
@@ -333,9 +331,9 @@ namespace JalraLia.WP.AdSDK
             {
                 MediaPlayer.Volume = volume;
             }
-            // A positive volume always unmutes the shared player, even when the id is not the
-            // current media. A volume of 0 leaves the mute state unchanged.
-            if (volume > 0)
+            // A positive volume unmutes the shared player when the id is the current media. A
+            // volume of 0 leaves the mute state unchanged.
+            if (volume > 0 && MediaPlayer.Name.Equals(volProps.id))
             {
                 MediaPlayer.IsMuted = false;
             }
@@ -429,7 +427,7 @@ namespace JalraLia.WP.AdSDK
 
             // Seconds beyond 59 are valid here, because the TimeSpan constructor normalizes them.
             // For example, 125 gives 2:05.
-            if (MediaPlayer.CanSeek && MediaPlayer.Name.ToLower().Equals(seekProps.id))
+            if (MediaPlayer.CanSeek && MediaPlayer.Name.Equals(seekProps.id))
             {
                 MediaPlayer.Position = new TimeSpan(0, 0, 0, seekProps.time);
                 // The tracker moves the slider to the real position on its next tick.
@@ -460,7 +458,7 @@ namespace JalraLia.WP.AdSDK
 
             // Pause is called first, so the tracker stops and the icon switches to "play" before
             // the player collapses.
-            if (MediaCollection[id].MediaType == Constants.VIDEO_MEDIA && MediaPlayer.Name.ToLower().Equals(id))
+            if (MediaCollection[id].MediaType == Constants.VIDEO_MEDIA && MediaPlayer.Name.Equals(id))
             {
                 Pause(id);
                 MediaCollection[id].IsPlaying = false;
@@ -495,7 +493,7 @@ namespace JalraLia.WP.AdSDK
                 throw new Exception("Invalid Media Id");
             }
 
-            if (MediaCollection[id].MediaType == Constants.VIDEO_MEDIA && MediaPlayer.Name.ToLower().Equals(id))
+            if (MediaCollection[id].MediaType == Constants.VIDEO_MEDIA && MediaPlayer.Name.Equals(id))
             {
                 MediaCollection[id].IsHidden = false;
                 ShowHide(true);
@@ -532,7 +530,7 @@ namespace JalraLia.WP.AdSDK
         /// <summary>
         /// This checks only the shared player's state, so at most one entry actually changes
         /// playback. A media paused by the user (IsPaused) is never resumed. When onlyAudio is
-        /// true, video entries are skipped.
+        /// true, a playing video is not paused.
         /// </summary>
         internal void PlayPausedAudio(bool shouldPlay, bool onlyAudio)
         {
@@ -558,7 +556,7 @@ namespace JalraLia.WP.AdSDK
                     {
                         if (onlyAudio)
                         {
-                            if (MediaCollection[media.Key].MediaType == Constants.VIDEO_MEDIA)
+                            if (MediaCollection[MediaPlayer.Name].MediaType == Constants.VIDEO_MEDIA)
                                 continue;
                         }
                         MediaPlayer.Pause();
@@ -765,7 +763,7 @@ namespace JalraLia.WP.AdSDK
                 if (MediaPlayer.Source.Equals(MediaCollection[id].Source))
                 {
                     MediaPlayer.Play();
-                    UpdateControlIcon("play");
+                    UpdateControlIcon("pause");
                 }
                 else
                 {
@@ -1079,9 +1077,6 @@ namespace JalraLia.WP.AdSDK
             }
             else if ((sender as MediaElement).CurrentState == MediaElementState.Paused)
             {
-                // Every Paused state sets IsPaused, including pauses the app makes itself through
-                // PlayPausedAudio. Such media will not be resumed by it later.
-                MediaCollection[(sender as MediaElement).Name].IsPaused = true;
                 if (OnMediaPaused != null)
                     OnMediaPaused(new IMMediaEventArgs { Action = "pause", Id = (sender as MediaElement).Name, e = (RoutedEventArgs)null, expRoutedEvent = null });
             }
