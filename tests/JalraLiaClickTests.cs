@@ -60,7 +60,7 @@ public class JalraLiaClickTests : IDisposable
         string banner = m_server.Ads.First(ad => ad.Type == "banner").Markup, search = m_server.Ads.First(ad => ad.Type == "search").Markup;
         m_server.Ads.Clear();
         foreach (string[] ad in new[] { new[] { "web", "http://shop.example/sale" }, new[] { "search", "http://search.example/results" },
-            new[] { "call", "tel://5550100" }, new[] { "sms", "sms://5550100|Hi" }, new[] { "mail", "ads@shop.example|Sale|Today" },
+            new[] { "call", "tel://5550100" }, new[] { "call", "tel:5550101" }, new[] { "sms", "sms://5550100|Hi" }, new[] { "sms", " sms:5550101|Yo" }, new[] { "mail", "ads@shop.example|Sale|Today" },
             new[] { "map", "http://maps.example/?q=shop" }, new[] { "appstore", "zune://navigate/?appID=42" },
             new[] { "video", "http://media.example/sale.mp4" }, new[] { "download", "http://shop.example/app" } })
         {
@@ -81,11 +81,11 @@ public class JalraLiaClickTests : IDisposable
             Assert.Equal("dismiss", m_events.Last());
         }
         Assert.Equal(new[] { "True http://shop.example/sale", "True http://search.example/results" }, opened);
-        Assert.Equal(new[] { "PhoneCallTask: 5550100", "SmsComposeTask: 5550100: Hi", "EmailComposeTask: ads@shop.example: Sale: Today",
+        Assert.Equal(new[] { "PhoneCallTask: 5550100", "PhoneCallTask: 5550101", "SmsComposeTask: 5550100: Hi", "SmsComposeTask: 5550101: Yo", "EmailComposeTask: ads@shop.example: Sale: Today",
             "WebBrowserTask: http://maps.example/?q=shop", "MarketplaceDetailTask: 42", "MediaPlayerLauncher: http://media.example/sale.mp4",
             "WebBrowserTask: http://shop.example/app" }, Phone.Handed);
-        Assert.Equal(7, m_events.Count(e => e == "leave"));
-        Assert.Equal(new[] { "u-tap-o=10,20", "u-searchedQuery=hill%20climb" }.Concat(Enumerable.Repeat("u-tap-o=10,20", 7)), Clicks());
+        Assert.Equal(9, m_events.Count(e => e == "leave"));
+        Assert.Equal(new[] { "u-tap-o=10,20", "u-searchedQuery=hill%20climb" }.Concat(Enumerable.Repeat("u-tap-o=10,20", 9)), Clicks());
     }
 
     [Fact]

@@ -19,12 +19,12 @@ namespace JalraLia.WP.AdSDK
         public double Long { get; set; }
 
         /// <summary>
-        /// The format is "lat,long", e.g. "12.97,77.59" under en-US. Values are formatted with the
-        /// current culture.
+        /// The format is "lat,long", e.g. "12.97,77.59". Values are formatted with the invariant
+        /// culture, so the comma only separates the two.
         /// </summary>
         public override string ToString()
         {
-            return string.Format("{0},{1}", Lat, Long);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", Lat, Long);
         }
     }
 

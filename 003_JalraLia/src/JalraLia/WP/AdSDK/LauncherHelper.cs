@@ -30,8 +30,8 @@ namespace JalraLia.WP.AdSDK
             switch (actionName.ToLower())
             {
                 case IMAdDictionaryNames.CALL:
-                    if (clickURL.Trim().StartsWith("tel")) //Added For receiving tel://<number>
-                        clickURL = clickURL.Substring(6, clickURL.Length - 6);
+                    if (clickURL.Trim().StartsWith("tel")) //Added For receiving tel:<number> and tel://<number>
+                        clickURL = clickURL.Trim().Substring(3).TrimStart(':', '/');
                     var task = new PhoneCallTask();
                     task.PhoneNumber = clickURL;
                     task.Show();
@@ -42,8 +42,8 @@ namespace JalraLia.WP.AdSDK
                     // message body, and any further parts are ignored.
                     var parts = clickURL.Split('|');
                     var phoneNumber = parts[0];
-                    if (phoneNumber.Trim().StartsWith("sms")) //Added For receiving sms://<number>
-                        phoneNumber = phoneNumber.Substring(6, phoneNumber.Length - 6);
+                    if (phoneNumber.Trim().StartsWith("sms")) //Added For receiving sms:<number> and sms://<number>
+                        phoneNumber = phoneNumber.Trim().Substring(3).TrimStart(':', '/');
 
                     var smsTask = new SmsComposeTask();
                     smsTask.To = phoneNumber;
