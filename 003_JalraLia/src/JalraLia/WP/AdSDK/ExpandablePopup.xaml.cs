@@ -202,8 +202,7 @@ namespace JalraLia.WP.AdSDK
                         if (ImAdContainer.Width > actualHeight - AdStrings.SystemTrayLandscapeWidth)
                             ImAdContainer.Width = actualHeight - AdStrings.SystemTrayLandscapeWidth;
                     }
-                    // Uses a case-insensitive match here; the landscape checks below use an exact,
-                    // case-sensitive match.
+                    // The orientation matches ignoring case, here and in the landscape checks below.
                     if (this.ExpandProperties.orientation.ToLower().Equals("portrait"))
                     {
                         if (portraitAdCoordinates.Equals(new Point(0, 0)))
@@ -215,14 +214,14 @@ namespace JalraLia.WP.AdSDK
 
                     // With orientation locked to landscape, the page can be in portrait or
                     // landscape-left; the grid is rotated so the ad still appears in landscape.
-                    if (this.ExpandProperties.orientation.Equals("landscape") && 
+                    if (this.ExpandProperties.orientation.ToLower().Equals("landscape") && 
                         ((currentOrientation == PageOrientation.PortraitUp) ||
                         (currentOrientation == PageOrientation.None) ||
                         (currentOrientation == PageOrientation.LandscapeLeft)))
                     {
                         RotateLandscapeLeft();
                     }
-                    else if (this.ExpandProperties.orientation.Equals("landscape") && currentOrientation == PageOrientation.LandscapeRight)
+                    else if (this.ExpandProperties.orientation.ToLower().Equals("landscape") && currentOrientation == PageOrientation.LandscapeRight)
                     {
                         RotateLandscapeRight();
                     }

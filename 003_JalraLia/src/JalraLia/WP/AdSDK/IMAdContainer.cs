@@ -338,7 +338,7 @@ namespace JalraLia.WP.AdSDK
                             // This is a custom property  which we have added, in order to keep track of the orientations supported during Expanding the ad
                             if (ExpandProperties.lockOrientation)
                             {
-                                if (ExpandProperties.orientation.Equals("landscape"))
+                                if (ExpandProperties.orientation.ToLower().Equals("landscape"))
                                     page.SupportedOrientations = SupportedPageOrientation.Landscape;
                                 else
                                     page.SupportedOrientations = SupportedPageOrientation.Portrait;
