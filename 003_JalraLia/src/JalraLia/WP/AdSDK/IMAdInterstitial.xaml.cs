@@ -703,7 +703,6 @@ namespace JalraLia.WP.AdSDK
         /// </summary>
         ~IMAdInterstitial()
         {
-            Helper.OnGenericError -= new AdRequestErrorHandler(Helper_OnGenericError);
             DeviceHelper.Detach();
         }
         #endregion
